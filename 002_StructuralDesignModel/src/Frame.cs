@@ -522,7 +522,7 @@ namespace StructuralDesign.Model
             Vector vector2 = Vector.ByCoordinates(-1, 0, 0);
             Vector vectorFromp2 = vector2.Rotate(Plane.XZ(), angle2);
             Line line2 = Line.ByStartPointDirectionLength(p2, vectorFromp2, 100 * width);
-            Geometry[] intersect = line1.Intersect(line2);
+            Autodesk.DesignScript.Geometry.Geometry[] intersect = line1.Intersect(line2);
             // At angle 0 the lines are collinear and give no single intersection, so the rise is 0
             // and a flat beam follows.
             if (intersect.Count() == 1)

@@ -18,7 +18,6 @@ using UnitUtils = Autodesk.Revit.DB.UnitUtils;
 using ForgeTypeId = Autodesk.Revit.DB.ForgeTypeId;
 using Surface = Autodesk.DesignScript.Geometry.Surface;
 using Revit.GeometryConversion;
-using Autodesk.Revit.DB.Electrical;
 using Dynamo.Graph.Nodes;
 
 namespace StructuralDesign.Model

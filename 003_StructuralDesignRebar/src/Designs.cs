@@ -2,7 +2,6 @@ using Autodesk.DesignScript.Geometry;
 using Autodesk.DesignScript.Runtime;
 using Dynamo.Graph.Nodes;
 using Revit.GeometryConversion;
-using Revit.GeometryReferences;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -221,7 +220,7 @@ namespace StructuralDesign.Rebar
 
             var p1 = (Point)points[0].Translate(openingPlane.XAxis.Add(openingPlane.YAxis.Reverse()), length / 2);
             var p2 = (Point)points[0].Translate(openingPlane.XAxis.Reverse().Add(openingPlane.YAxis), length / 2);
-            var curve1 = Line.ByStartPointEndPoint(p1, p2);
+            Curve curve1 = Line.ByStartPointEndPoint(p1, p2);
             p1.Dispose();
             p2.Dispose();
             // A move along the diagonal sum of two unit axes has length sqrt(2), so sqrt(2) *
@@ -230,21 +229,21 @@ namespace StructuralDesign.Rebar
 
             var p3 = (Point)points[1].Translate(openingPlane.XAxis.Reverse().Add(openingPlane.YAxis.Reverse()), length / 2);
             var p4 = (Point)points[1].Translate(openingPlane.XAxis.Add(openingPlane.YAxis), length / 2);
-            var curve2 = Line.ByStartPointEndPoint(p3, p4);
+            Curve curve2 = Line.ByStartPointEndPoint(p3, p4);
             p3.Dispose();
             p4.Dispose();
             curve2 = (Curve)curve2.Translate(openingPlane.XAxis.Reverse().Add(openingPlane.YAxis), Math.Sqrt(2) * cover + rebarDiameter / 2);
 
             var p5= (Point)points[2].Translate(openingPlane.XAxis.Reverse().Add(openingPlane.YAxis), length / 2);
             var p6 = (Point)points[2].Translate(openingPlane.XAxis.Add(openingPlane.YAxis.Reverse()), length / 2);
-            var curve3 = Line.ByStartPointEndPoint(p5, p6);
+            Curve curve3 = Line.ByStartPointEndPoint(p5, p6);
             p5.Dispose();
             p6.Dispose();
             curve3 = (Curve)curve3.Translate(openingPlane.XAxis.Add(openingPlane.YAxis), Math.Sqrt(2) * cover + rebarDiameter / 2);
 
             var p7 = (Point)points[3].Translate(openingPlane.XAxis.Add(openingPlane.YAxis), length / 2);
             var p8 = (Point)points[3].Translate(openingPlane.XAxis.Reverse().Add(openingPlane.YAxis.Reverse()), length / 2);
-            var curve4 = Line.ByStartPointEndPoint(p7, p8);
+            Curve curve4 = Line.ByStartPointEndPoint(p7, p8);
             p7.Dispose();
             p8.Dispose();
             curve4 = (Curve)curve4.Translate(openingPlane.XAxis.Add(openingPlane.YAxis.Reverse()), Math.Sqrt(2) * cover + rebarDiameter / 2);

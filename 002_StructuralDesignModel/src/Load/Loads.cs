@@ -10,6 +10,7 @@ using RevitServices.Persistence;
 
 using DynamoUnits = Autodesk.DesignScript.Geometry;
 using Revit.GeometryConversion;
+using static Revit.Elements.ElementWrapper;
 using Dynamo.Graph.Nodes;
 using Autodesk.DesignScript.Runtime;
 using RevitServices.Transactions;

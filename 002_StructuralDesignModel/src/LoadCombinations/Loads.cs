@@ -8,6 +8,7 @@ using Autodesk.Revit.UI;
 using RevitServices.Persistence;
 using RevitServices.Transactions;
 using Revit.GeometryConversion;
+using static Revit.Elements.ElementWrapper;
 using DynamoServices;
 using Dynamo.Graph.Nodes;
 using System.Collections;

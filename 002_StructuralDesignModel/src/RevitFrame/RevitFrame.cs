@@ -1,12 +1,10 @@
 using Revit.Elements;
-using Revit.GeometryReferences;
 using Dynamo.Graph.Nodes;
 using DynamoServices;
 using System;
 using Revit.Elements.Views;
 using Autodesk.DesignScript.Runtime;
 using Revit.GeometryConversion;
-using Revit.GeometryObjects;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 

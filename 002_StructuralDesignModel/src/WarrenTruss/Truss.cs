@@ -7,7 +7,6 @@ using DynamoServices;
 
 using Autodesk.DesignScript.Geometry;
 using Autodesk.DesignScript.Runtime;
-using Autodesk.DesignScript.Interfaces;
 
 namespace StructuralDesign.Model.WarrenTruss
 {

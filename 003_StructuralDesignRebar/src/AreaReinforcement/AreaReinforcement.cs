@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 
-using Revit.Elements; using Revit.GeometryConversion; using Revit.GeometryObjects; using Revit.Elements.Views;
-using Revit.GeometryReferences; using Autodesk.DesignScript.Runtime;
+using Revit.Elements; using Revit.GeometryConversion; using Revit.Elements.Views;
+using Autodesk.DesignScript.Runtime;
 using Autodesk.DesignScript.Geometry; using Dynamo.Graph.Nodes;
 using RevitServices.Persistence; using DSQuadByArea = Autodesk.DesignScript.Geometry.Surface;
 using DSPoint= Autodesk.DesignScript.Geometry.Point;
-using DSCoordinateSystem = Autodesk.DesignScript.Geometry.CoordinateSystem;
-using Revit.Interactivity; using Dynamo.Engine; using System; using System.Linq;
+using System; using System.Linq;
 using RevitServices.Transactions;
 
 using Autodesk.Revit.DB;

@@ -40,7 +40,7 @@ namespace StructuralDesign.Rebar.FabricArea
             double additionalCoverOffset = 0
         )
         {
-            StructuralDesign.Protection.CheckVersion();
+            StructuralDesign.Rebar.Protection.CheckVersion();
 
             Autodesk.Revit.DB.Document document = DocumentManager.Instance.CurrentDBDocument;
             var host = hostElement == null ? null : hostElement.InternalElement;
@@ -100,7 +100,7 @@ namespace StructuralDesign.Rebar.FabricArea
         /// <returns>Elements</returns>
         public static IList<DSElement> RemoveFabricReinforcementSystem(DSElement fabricArea)
         {
-            StructuralDesign.Protection.CheckVersion();
+            StructuralDesign.Rebar.Protection.CheckVersion();
 
             Autodesk.Revit.DB.Document document = DocumentManager.Instance.CurrentDBDocument;
             var fa = (RevitFabricArea)fabricArea.InternalElement;
@@ -135,7 +135,7 @@ namespace StructuralDesign.Rebar.FabricArea
             Revit.Elements.Views.View3D view,
             bool solid = true)
         {
-            StructuralDesign.Protection.CheckVersion();
+            StructuralDesign.Rebar.Protection.CheckVersion();
 
             if (fabricArea == null)
                 return null;
@@ -176,7 +176,7 @@ namespace StructuralDesign.Rebar.FabricArea
             Revit.Elements.Views.View view,
             bool unobscured = true)
         {
-            StructuralDesign.Protection.CheckVersion();
+            StructuralDesign.Rebar.Protection.CheckVersion();
 
             if (fabricArea == null)
                 return null;

@@ -30,7 +30,7 @@ namespace StructuralDesign.Rebar.FabricSheet
             Revit.Elements.Views.View3D view,
             bool solid = true)
         {
-            StructuralDesign.Protection.CheckVersion();
+            StructuralDesign.Rebar.Protection.CheckVersion();
 
             if (fabricSheet == null)
                 return null;
@@ -66,7 +66,7 @@ namespace StructuralDesign.Rebar.FabricSheet
             Revit.Elements.Views.View view,
             bool unobscured = true)
         {
-            StructuralDesign.Protection.CheckVersion();
+            StructuralDesign.Rebar.Protection.CheckVersion();
 
             if (fabricSheet == null)
                 return null;

@@ -62,7 +62,7 @@ namespace StructuralDesign.Rebar.PathReinforcement
             double alternatingBarOffset = 0.0
         )
         {
-            StructuralDesign.Protection.CheckVersion();
+            StructuralDesign.Rebar.Protection.CheckVersion();
 
             Autodesk.Revit.DB.Document document = DocumentManager.Instance.CurrentDBDocument;
             RevitPathReinforcement pathReinforcement = CreateByCurveAndShapeCode(document, hostElement, curvesPath, flip);
@@ -115,7 +115,7 @@ namespace StructuralDesign.Rebar.PathReinforcement
             [DefaultArgument("StructuralDesign.Model.Default.SetValue()")] DSElement alternatingBarStartHookType = null,
             [DefaultArgument("StructuralDesign.Model.Default.SetValue()")] DSElement alternatingBarEndtHookType = null)
         {
-            StructuralDesign.Protection.CheckVersion();
+            StructuralDesign.Rebar.Protection.CheckVersion();
 
             Autodesk.Revit.DB.Document document = DocumentManager.Instance.CurrentDBDocument;
             var rebar = (RevitPathReinforcement)pathReinforcement.InternalElement;
@@ -144,7 +144,7 @@ namespace StructuralDesign.Rebar.PathReinforcement
         public static IList<DSElement> RemovePathReinforcementSystem(
             DSElement pathReinforcement)
         {
-            StructuralDesign.Protection.CheckVersion();
+            StructuralDesign.Rebar.Protection.CheckVersion();
 
             Autodesk.Revit.DB.Document document = DocumentManager.Instance.CurrentDBDocument;
             var pr = (RevitPathReinforcement)pathReinforcement.InternalElement;
@@ -180,7 +180,7 @@ namespace StructuralDesign.Rebar.PathReinforcement
             Revit.Elements.Views.View3D view,
             bool solid = true)
         {
-            StructuralDesign.Protection.CheckVersion();
+            StructuralDesign.Rebar.Protection.CheckVersion();
 
             if (pathReinforcement == null)
                 return null;
@@ -216,7 +216,7 @@ namespace StructuralDesign.Rebar.PathReinforcement
             Revit.Elements.Views.View view,
             bool unobscured = true)
         {
-            StructuralDesign.Protection.CheckVersion();
+            StructuralDesign.Rebar.Protection.CheckVersion();
 
             if (pathReinforcement == null)
                 return null;
