@@ -1,0 +1,9 @@
+namespace StructuralDesign.Example
+{
+    public static class FrameGraph
+    {
+        public static void Run()
+        {
+        }
+    }
+}
