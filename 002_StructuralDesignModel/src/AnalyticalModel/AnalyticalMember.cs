@@ -199,10 +199,11 @@ namespace StructuralDesign.Model.AnalyticalModel
                 var categoryIds = new List<Autodesk.Revit.DB.BuiltInCategory> {
                     Autodesk.Revit.DB.BuiltInCategory.OST_StructuralFraming,
                     Autodesk.Revit.DB.BuiltInCategory.OST_StructuralColumns,
-                    Autodesk.Revit.DB.BuiltInCategory.OST_AnalyticalNodes
+                    Autodesk.Revit.DB.BuiltInCategory.OST_AnalyticalNodes,
+                    Autodesk.Revit.DB.BuiltInCategory.OST_AnalyticalMember
                 };
                 // The physical element is checked against the same list as the analytical element:
-                // framing, columns and analytical nodes.
+                // framing, columns, analytical nodes and analytical members.
                 if (!categoryIds.Contains((Autodesk.Revit.DB.BuiltInCategory) analyticalMember.GetCategory.Id) || !categoryIds.Contains((Autodesk.Revit.DB.BuiltInCategory) physicalMember.GetCategory.Id))
                 {
                     throw new Exception("Wrong category of the input element.");

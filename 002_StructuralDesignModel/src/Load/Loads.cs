@@ -72,7 +72,7 @@ namespace StructuralDesign.Model.Load
                 // element passed to Create stays null in that case.
                 if (pointLoadType == null)
                 {
-                    pointLoadTypeId = dbDoc.GetDefaultElementTypeId(ElementTypeGroup.AreaLoadType);
+                    pointLoadTypeId = dbDoc.GetDefaultElementTypeId(ElementTypeGroup.PointLoadType);
 
                     if (pointLoadTypeId == ElementId.InvalidElementId || pointLoadTypeId == null)
                     {
