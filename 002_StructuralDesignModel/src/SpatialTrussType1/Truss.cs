@@ -58,11 +58,11 @@ namespace StructuralDesign.Model.SpatialTrussType1
 
                 var chord = CreateChord(allPoints);            //Top chord members
 
-                // This transposes the point matrix by grouping items on their row index, so the
+                // This transposes the point matrix by grouping items on their column index, so the
                 // second set of chords runs across the first. Rows of unequal length still group,
                 // but give columns of different sizes.
-                var addChords = CreateChord(allPoints.Select((inner, index) =>
-                    inner.Select(item => new { item, index })).SelectMany(i => i).GroupBy(i => i.index, i =>
+                var addChords = CreateChord(allPoints.Select(inner =>
+                    inner.Select((item, index) => new { item, index })).SelectMany(i => i).GroupBy(i => i.index, i =>
                     i.item).Select(g => g.ToList()).ToList());
 
                 chord.AddRange(addChords);
@@ -83,8 +83,8 @@ namespace StructuralDesign.Model.SpatialTrussType1
 
                 // This uses the same transpose as the top grid, so the bottom chords also run in
                 // both directions.
-                var addLast = CreateChord(nodesMatrix.Select((inner, index) =>
-                    inner.Select(item => new { item, index })).SelectMany(i => i).GroupBy(i => i.index, i =>
+                var addLast = CreateChord(nodesMatrix.Select(inner =>
+                    inner.Select((item, index) => new { item, index })).SelectMany(i => i).GroupBy(i => i.index, i =>
                     i.item).Select(g => g.ToList()).ToList());
 
                 lastChord.AddRange(addLast);
@@ -465,8 +465,8 @@ namespace StructuralDesign.Model.SpatialTrussType1
 
                 //Top chord members
                 var chord = CreateChord(matrix);
-                var addChords = CreateChord(matrix.Select((inner, index) =>
-                    inner.Select(item => new { item, index })).SelectMany(i => i).GroupBy(i => i.index, i =>
+                var addChords = CreateChord(matrix.Select(inner =>
+                    inner.Select((item, index) => new { item, index })).SelectMany(i => i).GroupBy(i => i.index, i =>
                     i.item).Select(g => g.ToList()).ToList());
 
                 chord.AddRange(addChords);
@@ -481,8 +481,8 @@ namespace StructuralDesign.Model.SpatialTrussType1
                 var nodesMatrix = OrganizeBottomChordNodes(nodes, divisionA);
                 //Bottom chord members
                 var lastChord = CreateChord(nodesMatrix);
-                var addLast = CreateChord(nodesMatrix.Select((inner, index) =>
-                    inner.Select(item => new { item, index })).SelectMany(i => i).GroupBy(i => i.index, i =>
+                var addLast = CreateChord(nodesMatrix.Select(inner =>
+                    inner.Select((item, index) => new { item, index })).SelectMany(i => i).GroupBy(i => i.index, i =>
                     i.item).Select(g => g.ToList()).ToList());
 
                 lastChord.AddRange(addLast);
