@@ -105,7 +105,7 @@ namespace RevitServices.Transactions
 
         public void EnsureInTransaction(Document doc)
         {
-            if (document != null && document.IsModifiable) return;
+            if (document == doc && doc.IsModifiable) return;
             document = doc;
             doc.IsModifiable = true;
         }

@@ -83,7 +83,7 @@ namespace Revit.Elements
 
     public static class ElementWrapper
     {
-        /// <summary>Wraps the element in its most-derived wrapper.</summary>
+        /// <summary>Wraps the element in its most-derived wrapper; framing and columns come as StructuralFraming.</summary>
         public static Element ToDSType(this DB.Element element, bool isRevitOwned)
         {
             switch (element)
@@ -93,7 +93,8 @@ namespace Revit.Elements
                 case DB.View3D _: return new Views.View3D(element, isRevitOwned);
                 case DB.View _: return new Views.View(element, isRevitOwned);
                 case DB.FamilySymbol _: return new FamilyType(element, isRevitOwned);
-                case DB.FamilyInstance _ when element.Category?.BuiltInCategory == DB.BuiltInCategory.OST_StructuralFraming:
+                case DB.FamilyInstance _ when element.Category?.BuiltInCategory == DB.BuiltInCategory.OST_StructuralFraming
+                    || element.Category?.BuiltInCategory == DB.BuiltInCategory.OST_StructuralColumns:
                     return new StructuralFraming(element, isRevitOwned);
                 case DB.FamilyInstance _: return new FamilyInstance(element, isRevitOwned);
                 default: return new Element(element, isRevitOwned);

@@ -160,12 +160,18 @@ namespace Autodesk.Revit.DB
 
         public Element GetElement(Reference reference) => GetElement(reference.ElementId);
 
+        /// <summary>Removes the element and the family instances it hosts, e.g. a wall's windows and doors.</summary>
         public ICollection<ElementId> Delete(ElementId id)
         {
             var deleted = new List<ElementId>();
-            if (elements.Remove(id.IntegerValue)) deleted.Add(id);
+            if (!elements.TryGetValue(id.IntegerValue, out Element element)) return deleted;
+            elements.Remove(id.IntegerValue);
+            deleted.Add(id);
+            foreach (FamilyInstance insert in Inserts(element).ToList()) deleted.AddRange(Delete(insert.Id));
             return deleted;
         }
+
+        internal IEnumerable<FamilyInstance> Inserts(Element host) => elements.Values.OfType<FamilyInstance>().Where(f => f.Host == host);
 
         public ElementId GetDefaultElementTypeId(ElementTypeGroup group) =>
             defaultTypes.TryGetValue(group, out ElementId id) && GetElement(id) != null ? id : ElementId.InvalidElementId;
@@ -218,6 +224,8 @@ namespace Autodesk.Revit.DB
         public bool Set(int v) => Store(v, null);
         public bool Set(ElementId v) => Store(v, null);
         public bool Set(string v) => Store(v, null);
+
+        internal Parameter Copy() => new Parameter(Definition.Name, value, BuiltIn, IsReadOnly, valueString);
 
         /// <summary>Stores a value with the display string that goes with it.</summary>
         internal bool Store(object v, string display)
@@ -277,7 +285,7 @@ namespace Autodesk.Revit.DB
             var copy = (Element)MemberwiseClone();
             typeof(Element).GetField(nameof(parameters), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .SetValue(copy, new List<Parameter>());
-            foreach (Parameter p in parameters) copy.AddParameter(new Parameter(p.Definition.Name, p.Value, p.BuiltIn, p.IsReadOnly));
+            foreach (Parameter p in parameters) copy.AddParameter(p.Copy());
             copy.Location = Location?.Moved(translation);
             copy.Geometry = Geometry?.Moved(translation);
             return copy;
@@ -297,6 +305,13 @@ namespace Autodesk.Revit.DB
 
         /// <summary>Set by StructuralFramingUtils: joins disallowed at the start (0) and end (1).</summary>
         internal bool[] JoinDisallowed = new bool[2];
+
+        internal override Element CopyMoved(XYZ translation)
+        {
+            var copy = (FamilyInstance)base.CopyMoved(translation);
+            copy.JoinDisallowed = (bool[])JoinDisallowed.Clone();
+            return copy;
+        }
     }
 
     public class Material : Element { }
@@ -499,10 +514,19 @@ namespace Autodesk.Revit.DB
 
     public static class ElementTransformUtils
     {
+        /// <summary>Copies the element, and the family instances it hosts onto the copy, moved by the vector.</summary>
         public static ICollection<ElementId> CopyElement(Document document, ElementId elementToCopy, XYZ translation)
         {
-            Element copy = document.GetElement(elementToCopy).CopyMoved(translation);
-            return new List<ElementId> { document.Add(copy).Id };
+            Element source = document.GetElement(elementToCopy);
+            Element copy = document.Add(source.CopyMoved(translation));
+            var ids = new List<ElementId> { copy.Id };
+            foreach (FamilyInstance insert in document.Inserts(source).ToList())
+            {
+                var insertCopy = (FamilyInstance)insert.CopyMoved(translation);
+                insertCopy.Host = copy;
+                ids.Add(document.Add(insertCopy).Id);
+            }
+            return ids;
         }
     }
 }

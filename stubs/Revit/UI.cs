@@ -72,7 +72,8 @@ namespace Autodesk.Revit.UI.Selection
 
         internal Selection(Document document) { this.document = document; }
 
-        public ICollection<ElementId> GetElementIds() => selected.ToList();
+        /// <summary>The selected elements still in the document.</summary>
+        public ICollection<ElementId> GetElementIds() => selected.Where(id => document.GetElement(id) != null).ToList();
 
         public void SetElementIds(ICollection<ElementId> elementIds) { selected = elementIds.ToList(); }
 
