@@ -544,7 +544,7 @@ namespace Autodesk.DesignScript.Geometry
             return UnitOrAsIs(DerivativeU(u, v));
         }
 
-        /// <summary>Boundary in loop order, head to tail: c0, c0.End→c1.End, c1 reversed, c1.Start→c0.Start.</summary>
+        /// <summary>Boundary in loop order, head to tail: c0, c0.End→c1.End, c1 reversed, c1.Start→c0.Start; edges of zero length (a triangle's) are left out.</summary>
         public Curve[] PerimeterCurves()
         {
             return new Curve[]
@@ -553,7 +553,7 @@ namespace Autodesk.DesignScript.Geometry
                 Line.ByStartPointEndPoint(c0.EndPoint, c1.EndPoint),
                 c1.Reversed(),
                 Line.ByStartPointEndPoint(c1.StartPoint, c0.StartPoint),
-            };
+            }.Where(c => c.Length > 0).ToArray();
         }
 
         public double Perimeter => PerimeterCurves().Sum(c => c.Length);
