@@ -136,7 +136,7 @@ namespace StructuralDesign.Rebar
             }
 
             // Side bars move inward along the X axis by cover, stirrup, exp and offset; for a 12
-            // bar with a 10 stirrup and cover 25 that is 25 + 10 + 4.38 + 0.65 = 40.03.
+            // bar with a 10 stirrup and cover 25 that is 25 + 10 + 4.08 + 1.93 = 41.01.
             curve1 = (Curve)curve1.Translate(openingPlane.XAxis.Reverse(), cover + stirrupDiameter + exp + offset);
 
             curve2 = (Curve)curve2.Translate(openingPlane.YAxis, cover + stirrupDiameter);
@@ -180,8 +180,8 @@ namespace StructuralDesign.Rebar
             // second bar to place.
             if (twoLayers)
             {
-                // For hostWidth 200, cover 25, stirrup 10, bar 12, exp 4.38 this gives 200 - 50 -
-                // 20 - 36 - 8.76 = 85.24.
+                // For hostWidth 200, cover 25, stirrup 10, bar 12, exp 4.08 this gives 200 - 50 -
+                // 20 - 36 - 8.16 = 85.84.
                 arrayLength1 = hostWidth - 2 * cover - 2 * stirrupDiameter - 3 * rebarDiameter - 2 * exp;
                 arrayLength2 = hostWidth - 2 * cover - 2 * stirrupDiameter - 1 * rebarDiameter - 2 * exp;
                 arrayLength3 = arrayLength1;
