@@ -211,7 +211,6 @@ namespace Autodesk.Revit.DB
         public double AsDouble() => value is double || value is int ? Convert.ToDouble(value) : 0;
         public int AsInteger() => value is int || value is double ? Convert.ToInt32(value) : 0;
         public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
-        public string AsString() => value as string;
 
         public string AsValueString()
         {
@@ -223,7 +222,6 @@ namespace Autodesk.Revit.DB
         public bool Set(double v) => Store(v, null);
         public bool Set(int v) => Store(v, null);
         public bool Set(ElementId v) => Store(v, null);
-        public bool Set(string v) => Store(v, null);
 
         internal Parameter Copy() => new Parameter(Definition.Name, value, BuiltIn, IsReadOnly, valueString);
 
@@ -240,7 +238,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Parameter> parameters;
         internal ParameterSet(List<Parameter> parameters) { this.parameters = parameters; }
-        public int Size => parameters.Count;
         public IEnumerator GetEnumerator() => parameters.GetEnumerator();
     }
 
@@ -301,7 +298,6 @@ namespace Autodesk.Revit.DB
     public class FamilyInstance : Element
     {
         public Element Host { get; set; }
-        public FamilySymbol Symbol => Document?.GetElement(TypeId) as FamilySymbol;
 
         /// <summary>Set by StructuralFramingUtils: joins disallowed at the start (0) and end (1).</summary>
         internal bool[] JoinDisallowed = new bool[2];
@@ -318,7 +314,7 @@ namespace Autodesk.Revit.DB
 
     public class View : Element
     {
-        public View(ViewType viewType) { ViewType = viewType; Category = null; }
+        public View(ViewType viewType) { ViewType = viewType; }
         public ViewType ViewType { get; }
     }
 
@@ -358,7 +354,6 @@ namespace Autodesk.Revit.DB
 
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
         public XYZ Normalize() { double l = GetLength(); return new XYZ(X / l, Y / l, Z / l); }
-        public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
         public double DistanceTo(XYZ o) => (this - o).GetLength();
         public bool IsAlmostEqualTo(XYZ o) => DistanceTo(o) < 1e-9;
@@ -372,10 +367,6 @@ namespace Autodesk.Revit.DB
 
     public class UV
     {
-        public UV() { }
-        public UV(double u, double v) { U = u; V = v; }
-        public double U { get; }
-        public double V { get; }
     }
 
     public abstract class Curve : GeometryObject
@@ -396,7 +387,6 @@ namespace Autodesk.Revit.DB
             return new Line(start, end);
         }
 
-        public XYZ Direction => (end - start).Normalize();
         public override XYZ GetEndPoint(int index) => index == 0 ? start : end;
         internal override Curve Moved(XYZ translation) => new Line(start + translation, end + translation);
     }

@@ -125,9 +125,7 @@ namespace Autodesk.Revit.DB.Structure
 
         public XYZ Normal { get; private set; }
         public RebarStyle Style { get; private set; }
-        public RebarLayoutRule LayoutRule { get; internal set; }
         public int NumberOfBarPositions { get; internal set; } = 1;
-        public double MaxSpacing { get; internal set; }
         public double ArrayLength { get; internal set; }
         public bool BarsOnNormalSide { get; internal set; } = true;
         public DistributionType DistributionType { get; set; }
@@ -246,11 +244,9 @@ namespace Autodesk.Revit.DB.Structure
         private readonly Rebar rebar;
         internal RebarShapeDrivenAccessor(Rebar rebar) { this.rebar = rebar; }
 
-        private void Layout(RebarLayoutRule rule, int number, double spacing, double arrayLength, bool barsOnNormalSide)
+        private void Layout(RebarLayoutRule rule, int number, double arrayLength, bool barsOnNormalSide)
         {
-            rebar.LayoutRule = rule;
             rebar.NumberOfBarPositions = number;
-            rebar.MaxSpacing = spacing;
             rebar.ArrayLength = arrayLength;
             rebar.BarsOnNormalSide = barsOnNormalSide;
             rebar.get_Parameter(BuiltInParameter.REBAR_ELEM_LAYOUT_RULE).Store((int)rule, rule.ToString());
@@ -261,20 +257,20 @@ namespace Autodesk.Revit.DB.Structure
             if (value <= 0) throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("The value must be greater than 0.");
         }
 
-        public void SetLayoutAsSingle() => Layout(RebarLayoutRule.Single, 1, 0, 0, rebar.BarsOnNormalSide);
+        public void SetLayoutAsSingle() => Layout(RebarLayoutRule.Single, 1, 0, rebar.BarsOnNormalSide);
 
         public void SetLayoutAsFixedNumber(int numberOfBarPositions, double arrayLength, bool barsOnNormalSide, bool includeFirstBar, bool includeLastBar)
         {
             Positive(numberOfBarPositions - 1);
             Positive(arrayLength);
-            Layout(RebarLayoutRule.FixedNumber, numberOfBarPositions, arrayLength / (numberOfBarPositions - 1), arrayLength, barsOnNormalSide);
+            Layout(RebarLayoutRule.FixedNumber, numberOfBarPositions, arrayLength, barsOnNormalSide);
         }
 
         public void SetLayoutAsNumberWithSpacing(int numberOfBarPositions, double spacing, bool barsOnNormalSide, bool includeFirstBar, bool includeLastBar)
         {
             Positive(numberOfBarPositions);
             Positive(spacing);
-            Layout(RebarLayoutRule.NumberWithSpacing, numberOfBarPositions, spacing, spacing * (numberOfBarPositions - 1), barsOnNormalSide);
+            Layout(RebarLayoutRule.NumberWithSpacing, numberOfBarPositions, spacing * (numberOfBarPositions - 1), barsOnNormalSide);
         }
 
         public void SetLayoutAsMaximumSpacing(double spacing, double arrayLength, bool barsOnNormalSide, bool includeFirstBar, bool includeLastBar)
@@ -282,7 +278,7 @@ namespace Autodesk.Revit.DB.Structure
             Positive(spacing);
             Positive(arrayLength);
             int number = (int)Math.Ceiling(arrayLength / spacing - 1e-9) + 1;
-            Layout(RebarLayoutRule.MaximumSpacing, number, arrayLength / (number - 1), arrayLength, barsOnNormalSide);
+            Layout(RebarLayoutRule.MaximumSpacing, number, arrayLength, barsOnNormalSide);
         }
 
         /// <summary>The clear spacing is between bar faces, so the centre spacing adds one bar diameter.</summary>
@@ -292,7 +288,7 @@ namespace Autodesk.Revit.DB.Structure
             Positive(arrayLength);
             double centres = spacing + rebar.get_Parameter(BuiltInParameter.REBAR_ELEM_BAR_DIAMETER).AsDouble();
             int number = (int)Math.Floor(arrayLength / centres + 1e-9) + 1;
-            Layout(RebarLayoutRule.MinimumClearSpacing, number, centres, centres * (number - 1), barsOnNormalSide);
+            Layout(RebarLayoutRule.MinimumClearSpacing, number, centres * (number - 1), barsOnNormalSide);
         }
 
         public void SetRebarShapeId(ElementId rebarShapeId)
@@ -308,7 +304,6 @@ namespace Autodesk.Revit.DB.Structure
         private readonly ViewSettings views = new ViewSettings();
         private static readonly string[] layers = { "TOP_DIR_1", "TOP_DIR_2", "BOTTOM_DIR_1", "BOTTOM_DIR_2" };
 
-        public XYZ Direction { get; private set; }
         public ElementId HostId { get; private set; }
 
         private static BuiltInParameter Layer(string prefix, string layer) => (BuiltInParameter)Enum.Parse(typeof(BuiltInParameter), prefix + layer);
@@ -318,7 +313,7 @@ namespace Autodesk.Revit.DB.Structure
             var area = new AreaReinforcement
             {
                 Category = document.Settings.Categories[BuiltInCategory.OST_AreaRein], TypeId = areaReinforcementTypeId,
-                HostId = Defaults.FloorOrWall(hostElement).Id, Direction = Defaults.Required(majorDirection, "majorDirection"),
+                HostId = Defaults.FloorOrWall(hostElement).Id,
             };
             area.AddParameter(new Parameter("Layout Rule", 3, BuiltInParameter.REBAR_SYSTEM_LAYOUT_RULE));
             foreach (string layer in layers)
@@ -350,7 +345,6 @@ namespace Autodesk.Revit.DB.Structure
         private readonly ViewSettings views = new ViewSettings();
 
         public IList<Curve> Curves { get; private set; }
-        public bool Flip { get; private set; }
         public ElementId HostId { get; private set; }
 
         public static PathReinforcement Create(Document document, Element hostElement, IList<Curve> curveArray, bool flip,
@@ -361,7 +355,7 @@ namespace Autodesk.Revit.DB.Structure
             var path = new PathReinforcement
             {
                 Category = document.Settings.Categories[BuiltInCategory.OST_PathRein], TypeId = pathReinforcementTypeId,
-                HostId = Defaults.Required(hostElement, "hostElement").Id, Curves = curveArray.ToList(), Flip = flip,
+                HostId = Defaults.Required(hostElement, "hostElement").Id, Curves = curveArray.ToList(),
             };
             path.AddParameter(new Parameter("Layout Rule", 3, BuiltInParameter.REBAR_ELEM_LAYOUT_RULE));
             path.AddParameter(new Parameter("Face", 0, BuiltInParameter.PATH_REINF_FACE));
@@ -403,7 +397,6 @@ namespace Autodesk.Revit.DB.Structure
     {
         private readonly List<ElementId> sheets = new List<ElementId>();
 
-        public XYZ MajorDirection { get; private set; }
         public ElementId HostId { get; private set; }
         public FabricLocation FabricLocation { get; set; }
         public FabricLapSplicePosition LapSplicePosition { get; set; }
@@ -419,7 +412,7 @@ namespace Autodesk.Revit.DB.Structure
             var area = document.Add(new FabricArea
             {
                 Category = document.Settings.Categories[BuiltInCategory.OST_FabricAreas], TypeId = fabricAreaTypeId,
-                HostId = Defaults.FloorOrWall(hostElement).Id, MajorDirection = Defaults.Required(majorDirection, "majorDirection"),
+                HostId = Defaults.FloorOrWall(hostElement).Id,
             });
             var sheet = document.Add(new FabricSheet { Category = document.Settings.Categories[BuiltInCategory.OST_FabricReinforcement], TypeId = fabricSheetTypeId });
             sheet.FabricAreaOwnerId = area.Id;
