@@ -472,7 +472,6 @@ namespace Autodesk.Revit.DB
 
         /// <summary>The boundary loop, in order.</summary>
         public IList<XYZ> Corners { get; }
-        public XYZ Origin => Corners[0];
         public XYZ FaceNormal { get; }
         public XYZ XVector { get; }
         public override double Area => area;
@@ -483,17 +482,16 @@ namespace Autodesk.Revit.DB
 
     public class ForgeTypeId
     {
-        internal ForgeTypeId(string typeId, double perFoot) { TypeId = typeId; PerFoot = perFoot; }
-        public string TypeId { get; }
+        internal ForgeTypeId(double perFoot) { PerFoot = perFoot; }
         internal double PerFoot { get; }
     }
 
     public static class UnitTypeId
     {
-        public static ForgeTypeId Feet { get; } = new ForgeTypeId("feet", 1);
-        public static ForgeTypeId Inches { get; } = new ForgeTypeId("inches", 12);
-        public static ForgeTypeId Meters { get; } = new ForgeTypeId("meters", 0.3048);
-        public static ForgeTypeId Millimeters { get; } = new ForgeTypeId("millimeters", 304.8);
+        public static ForgeTypeId Feet { get; } = new ForgeTypeId(1);
+        public static ForgeTypeId Inches { get; } = new ForgeTypeId(12);
+        public static ForgeTypeId Meters { get; } = new ForgeTypeId(0.3048);
+        public static ForgeTypeId Millimeters { get; } = new ForgeTypeId(304.8);
     }
 
     public static class UnitUtils
