@@ -104,9 +104,11 @@ namespace StructuralDesign.Tests
             Assert.Equal(new[] { "0 0 0 > 6 0 0.25", "6 0 0.25 > 12 0 0", "0 0 2 > 6 0 2.5", "6 0 2.5 > 12 0 2" }, chords.SelectMany(c => c).Select(Ends));
             Assert.Equal(new[] { 9, 9 }, new[] { ((List<Point>)dipped["BottomChordNodes"]).Count, ((List<Point>)dipped["UpperChordNodes"]).Count });
 
-            var trimmed = Warren.Warren(length: 12, division: 8, removeTrianglesAtEnds: true);
-            Assert.Equal(new[] { "0 0 0 > 12 0 0", "1.5 0 2 > 10.5 0 2" }, ((List<List<Line>>)trimmed["Chords"]).Select(c => Ends(c[0])));
-            Assert.Equal(7, ((List<Line>)trimmed["Posts"]).Count);
+            // At 6 divisions of 9 the steps are not exact in binary; each node is listed once.
+            var trimmed = Warren.Warren(length: 9, division: 6, firstDiagonalUp: false, removeTrianglesAtEnds: true);
+            Assert.Equal(new[] { "1.5 0 0 > 7.5 0 0", "0 0 2 > 9 0 2" }, ((List<List<Line>>)trimmed["Chords"]).Select(c => Ends(c[0])));
+            Assert.Equal(5, ((List<Line>)trimmed["Posts"]).Count);
+            Assert.Equal(new[] { "1.5 0 0", "3 0 0", "4.5 0 0", "6 0 0", "7.5 0 0" }, ((List<Point>)trimmed["BottomChordNodes"]).Select(Xyz).OrderBy(p => double.Parse(p.Split(' ')[0])));
             Assert.Equal(7, ((List<Point>)trimmed["UpperChordNodes"]).Count);
             Assert.Empty(Warnings);
         }

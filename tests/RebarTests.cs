@@ -68,7 +68,7 @@ namespace StructuralDesign.Tests
             Assert.Equal(("M_00", "Standard - 90 deg."), (Name(props["Rebar Shape"]), Name(props["Rebar Hook Type At End"])));
 
             var free = Create.FreeFormRebar(Bar12, Beam, new List<IList<Curve>> { u, u.Select(c => (Curve)c.Translate(V(1, 0, 0), 200)).ToList() });
-            Assert.Equal((2, "0 1624 2900"), (Internal(free).NumberOfBarPositions, Show(RebarCenterlineCurves(free)[2].EndPoint)));
+            Assert.Equal((2, "200 1624 2900"), (Internal(free).NumberOfBarPositions, Show(RebarCenterlineCurves(free, barPositionIndex: 1)[2].EndPoint)));
         }
 
         [Fact]

@@ -119,6 +119,7 @@ namespace Autodesk.Revit.DB.Structure
         private readonly double[] hookRotations = new double[2];
         private readonly ElementId[] endTreatments = { ElementId.InvalidElementId, ElementId.InvalidElementId };
         private IList<Curve> curves;
+        private IList<IList<Curve>> freeFormSets;
         private ElementId hostId;
         private bool hookLengthOverride;
         private bool shapeDriven = true;
@@ -182,6 +183,7 @@ namespace Autodesk.Revit.DB.Structure
                 throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("Each curve set must hold at least one curve.");
             Rebar rebar = Make(doc, barType, host, XYZ.Zero, curves[0], null, null, null);
             rebar.shapeDriven = false;
+            rebar.freeFormSets = curves.Select(set => (IList<Curve>)set.ToList()).ToList();
             rebar.NumberOfBarPositions = curves.Count;
             error = RebarFreeFormValidationResult.Success;
             return rebar;
@@ -226,12 +228,13 @@ namespace Autodesk.Revit.DB.Structure
         public void SetUnobscuredInView(View view, bool unobscured) => views.SetUnobscured(view, unobscured);
         public bool IsUnobscuredInView(View view) => views.IsUnobscured(view);
 
-        /// <summary>The curves of one bar of the set, moved along the normal by its position in the layout.</summary>
+        /// <summary>The curves of one bar of the set: a free-form bar's own curve set, else moved along the normal by its position in the layout.</summary>
         public IList<Curve> GetCenterlineCurves(bool adjustForSelfIntersection, bool suppressHooks, bool suppressBendRadius,
             MultiplanarOption multiplanarOption, int barPositionIndex)
         {
             if (barPositionIndex < 0 || barPositionIndex >= NumberOfBarPositions)
                 throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("barPositionIndex is out of range.");
+            if (!shapeDriven) return freeFormSets[barPositionIndex].ToList();
             double step = NumberOfBarPositions > 1 ? ArrayLength / (NumberOfBarPositions - 1) : 0;
             XYZ move = Normal * (step * barPositionIndex * (BarsOnNormalSide ? 1 : -1));
             return curves.Select(c => c.Moved(move)).ToList();

@@ -401,9 +401,8 @@ namespace StructuralDesign.Model.WarrenTruss
         {
             foreach (Point i in list)
             {
-                // Duplicates are found by exact coordinate equality, so points that differ only by
-                // rounding are kept as separate entries.
-                if (i.X == point.X && i.Y == point.Y && i.Z == point.Z) return;
+                // Points within a small tolerance are the same point, so rounding makes no duplicates.
+                if (Math.Abs(i.X - point.X) < 1e-6 && Math.Abs(i.Y - point.Y) < 1e-6 && Math.Abs(i.Z - point.Z) < 1e-6) return;
             }
             list.Add(point);
         }
