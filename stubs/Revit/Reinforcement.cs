@@ -122,7 +122,6 @@ namespace Autodesk.Revit.DB.Structure
         private IList<IList<Curve>> freeFormSets;
         private ElementId hostId;
         private bool hookLengthOverride;
-        private bool shapeDriven = true;
 
         public XYZ Normal { get; private set; }
         public RebarStyle Style { get; private set; }
@@ -182,7 +181,6 @@ namespace Autodesk.Revit.DB.Structure
             if (Defaults.Required(curves, "curves").Count == 0 || curves.Any(set => set == null || set.Count == 0))
                 throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("Each curve set must hold at least one curve.");
             Rebar rebar = Make(doc, barType, host, XYZ.Zero, curves[0], null, null, null);
-            rebar.shapeDriven = false;
             rebar.freeFormSets = curves.Select(set => (IList<Curve>)set.ToList()).ToList();
             rebar.NumberOfBarPositions = curves.Count;
             error = RebarFreeFormValidationResult.Success;
@@ -191,7 +189,7 @@ namespace Autodesk.Revit.DB.Structure
 
         public RebarShapeDrivenAccessor GetShapeDrivenAccessor()
         {
-            if (!shapeDriven) throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("This rebar is not shape driven.");
+            if (freeFormSets != null) throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("This rebar is not shape driven.");
             return new RebarShapeDrivenAccessor(this);
         }
 
@@ -234,7 +232,7 @@ namespace Autodesk.Revit.DB.Structure
         {
             if (barPositionIndex < 0 || barPositionIndex >= NumberOfBarPositions)
                 throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("barPositionIndex is out of range.");
-            if (!shapeDriven) return freeFormSets[barPositionIndex].ToList();
+            if (freeFormSets != null) return freeFormSets[barPositionIndex].ToList();
             double step = NumberOfBarPositions > 1 ? ArrayLength / (NumberOfBarPositions - 1) : 0;
             XYZ move = Normal * (step * barPositionIndex * (BarsOnNormalSide ? 1 : -1));
             return curves.Select(c => c.Moved(move)).ToList();
