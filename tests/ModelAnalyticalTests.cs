@@ -76,10 +76,13 @@ namespace StructuralDesign.Tests
             Assert.Single(Doc.Elements.OfType<S.AnalyticalMember>());
             Assert.Equal(S.AnalyticalStructuralRole.StructuralRoleUnset, Stored(member).StructuralRole);
 
-            // An existing link is kept unless the caller asks to edit it; the edit frees the old partner.
+            // An existing link is kept unless the caller asks to edit it; the edit frees both old partners.
+            var other = Member.ByCurve(Span(3048));
+            Member.AssociateElement(other, W(Model.SteelBeam));
             Assert.False(Member.AssociateElement(member, W(Model.SteelBeam)));
             Assert.True(Member.AssociateElement(member, W(Model.SteelBeam), true));
             Assert.Null(Member.GetAssociatedElement(W(Model.Beam)));
+            Assert.Null(Member.GetAssociatedElement(other));
             Assert.Equal(Model.SteelBeam.Id, Member.GetAssociatedElement(member).InternalElement.Id);
 
             Member.ByElementLocationLine(W(Model.SteelBeam), false, false);
@@ -170,6 +173,8 @@ namespace StructuralDesign.Tests
         [Fact]
         public void ConcreteBeamSizesAndCoversAreInMillimetresOrInches()
         {
+            // A yes/no value whose display text is not "Yes", as in a localized UI, still hosts rebar.
+            Model.Beam.get_Parameter(DB.BuiltInParameter.STRUCTURAL_ELEM_CAN_HOST_REBAR).Set(1);
             var beam = Opening.ConcreteBeamColumnCharacteristics(W(Model.Beam));
             Assert.Equal(6, ((Surface[])beam["Faces"]).Length);
             var cover = (Dictionary<string, object>)beam["Cover"];
@@ -207,12 +212,28 @@ namespace StructuralDesign.Tests
             Assert.All(window.Values, v => Assert.Null(v));
             var steel = Opening.ConcreteBeamColumnCharacteristics(W(Model.SteelBeam));
             Assert.Null(steel["Width"]);
+            Model.Wall.Geometry = new DB.GeometryElement(new[] { new DB.Solid(new DB.Face[] { new CurvedFace() }) });
+            Assert.All(Opening.WindowDoorOpeningCharacteristics(W(Model.Window)).Values, v => Assert.Null(v));
+
+            // A load with no load case is not made, and a beam with no material gives a member without one.
+            Assert.Null(LoadNodes.HostedPointLoad(Member.ByCurve(Span(3048)), null));
+            Assert.Empty(Doc.Elements.OfType<S.PointLoad>());
+            Model.Beam.get_Parameter(DB.BuiltInParameter.STRUCTURAL_MATERIAL_PARAM).Set(DB.ElementId.InvalidElementId);
+            Assert.Equal(DB.ElementId.InvalidElementId, Stored(Member.ByElementLocationLine(W(Model.Beam))).MaterialId);
             Assert.Equal(new[]
             {
                 new NullReferenceException().Message,
                 "Check definition of your host thickness parameter. Wrong value the node could not be executed.",
                 "The element you selected can't host rebar.",
+                "The host's largest face is not planar.",
+                new NullReferenceException().Message,
             }, Warnings);
+        }
+
+        private class CurvedFace : DB.Face
+        {
+            public override double Area => 1;
+            public override DB.XYZ ComputeNormal(DB.UV point) => new DB.XYZ(0, 0, 1);
         }
     }
 }

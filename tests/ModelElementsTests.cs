@@ -100,6 +100,11 @@ namespace StructuralDesign.Tests
             DB.Face top = Faces(Model.Beam)[1];
             Ui.QueuePicks(Ref(Model.Beam, top));
             Assert.Same(top, Assert.Single(Selection.PickFaces()));
+
+            // A family instance's solids come inside a geometry instance.
+            Model.Beam.Geometry = new DB.GeometryElement(new[] { new DB.GeometryInstance(Model.Beam.Geometry) });
+            Ui.QueuePicks(Ref(Model.Beam, top));
+            Assert.Same(top, Assert.Single(Selection.PickFaces()));
         }
 
         [Fact]
@@ -153,6 +158,7 @@ namespace StructuralDesign.Tests
             Assert.Null(RevitFrame.DisallowJoinAtEnd(beam, 2));
             Assert.Equal(new[] { "end must be 0 or 1." }, Warnings);
             Assert.True(StructuralFramingUtils.IsJoinAllowedAtEnd(Model.Beam, 0) && StructuralFramingUtils.IsJoinAllowedAtEnd(Model.Beam, 1));
+            Assert.False(Doc.IsModifiable);
         }
 
         [Fact]
@@ -167,6 +173,7 @@ namespace StructuralDesign.Tests
             Assert.Null(RevitFrame.FlipEnds(column));
             Assert.False(RevitFrame.CanFlipEnds(column));
             Assert.Equal(2, Warnings.Count(w => w == "The input element is not of a structural framing category."));
+            Assert.False(Doc.IsModifiable);
         }
     }
 }

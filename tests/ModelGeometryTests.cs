@@ -116,7 +116,7 @@ namespace StructuralDesign.Tests
         [Fact]
         public void SpatialTrussHangsOneBottomNodeUnderEachTopCell()
         {
-            var truss = Spatial.SpatialType1ByPoints();
+            var truss = Spatial.SpatialType1ByPoints(divisionA: 11, divisionB: 9);
             var top = (List<List<Point>>)truss["TopNodes"];
             Assert.Equal(9, top.Count);
             Assert.All(top, row => Assert.Equal(11, row.Count));
@@ -131,8 +131,10 @@ namespace StructuralDesign.Tests
             Assert.Equal(80, ((List<List<Line>>)truss["Diagonals"]).Count);
 
             Curve Edge(double x1, double y1, double x2, double y2) => Line.ByStartPointEndPoint(Point.ByCoordinates(x1, y1, 6), Point.ByCoordinates(x2, y2, 6));
-            var byTwo = (List<List<Point>>)Spatial.SpatialType1ByTwoCurves(new[] { Edge(0, 0, 0, 10), Edge(10, 10, 10, 0) })["TopNodes"];
-            Assert.Equal(top.SelectMany(r => r).Select(Xyz), byTwo.SelectMany(r => r).Select(Xyz));
+            // The two-curve node steps divisionB cells across the curves, the four-curve node divisionB - 1.
+            var byTwo = Spatial.SpatialType1ByTwoCurves(new[] { Edge(0, 0, 0, 10), Edge(10, 10, 10, 0) }, 11, 8);
+            Assert.Equal(top.SelectMany(r => r).Select(Xyz), ((List<List<Point>>)byTwo["TopNodes"]).SelectMany(r => r).Select(Xyz));
+            Assert.Equal(members.Select(m => m.Count), ((List<List<Line>>)byTwo["BottomMembers"]).Select(m => m.Count));
             Assert.Empty(Warnings);
         }
 

@@ -34,7 +34,7 @@ namespace StructuralDesign.Model
             {
                 categories.Add(category.Name);
             }
-            if (categories.Contains(elem.Category.Name))
+            if (categories.Contains(elem.Category?.Name))
             {
                 return true;
             }

@@ -18,7 +18,7 @@ namespace StructuralDesign.Model
         public static Revit.Elements.Category Category { get; set; }
         public bool AllowElement(Autodesk.Revit.DB.Element elem)
         {
-            if (elem.Category.Name == Category.Name)
+            if (elem.Category?.Name == Category.Name)
             {
                 return true;
             }

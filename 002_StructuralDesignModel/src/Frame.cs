@@ -454,7 +454,7 @@ namespace StructuralDesign.Model
                 LogWarningMessageEvents.OnLogWarningMessage("Input frame geometry has wrong data structure. It should be Curve[Column[], Beam[]]");
                 return new Dictionary<string, object>
                 {
-                    { "2DFrame", null },
+                    { "2DFrames", null },
                     { "Columns", null },
                     { "Beams", null }
                 };
@@ -464,7 +464,7 @@ namespace StructuralDesign.Model
                 LogWarningMessageEvents.OnLogWarningMessage("Input frame geometry is not valid. All elements should be laid in one plane. Frame should have at least two elements.");
                 return new Dictionary<string, object>
                 {
-                    { "2DFrame", null },
+                    { "2DFrames", null },
                     { "Columns", null },
                     { "Beams", null }
                 };

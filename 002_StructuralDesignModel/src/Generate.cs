@@ -58,8 +58,9 @@ namespace StructuralDesign.Model
                 // Create a new Family Instance with the given Parameters
                 Autodesk.Revit.DB.FamilyInstance familyInstance = doc.Create.NewFamilyInstance(face, location, direction, revitSymbol);
 
-                // Dispose NURBS surface
-                srf.Dispose();
+                // Dispose the NURBS surfaces and the tangent vector
+                srfs.ForEach(s => s.Dispose());
+                vector.Dispose();
 
                 // Convert revit family instance
                 Revit.Elements.FamilyInstance dsFamilyInstance = (Revit.Elements.FamilyInstance)Revit.Elements.ElementWrapper.ToDSType(familyInstance, true);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using RevitServices;
 using RevitServices.Persistence;
 
@@ -152,7 +153,8 @@ namespace StructuralDesign.Model
                     Autodesk.Revit.DB.Face refFace = geomObj as Autodesk.Revit.DB.Face;
                     XYZ refNormal = refFace.ComputeNormal(new Autodesk.Revit.DB.UV());
                     GeometryElement geomElem = doc.GetElement(reference).get_Geometry(options);
-                    foreach (GeometryObject geomObject in geomElem)
+                    // A family instance's solids come wrapped in a geometry instance, which is opened here.
+                    foreach (GeometryObject geomObject in geomElem.SelectMany(o => o is GeometryInstance gi ? gi.GetInstanceGeometry() : (IEnumerable<GeometryObject>)new[] { o }))
                     {
                         Autodesk.Revit.DB.Solid geomSolid = geomObject as Autodesk.Revit.DB.Solid;
                         if (null != geomSolid)

@@ -245,11 +245,11 @@ namespace Autodesk.DesignScript.Geometry
             return PointAtParameter(total == 0 ? 0 : length / total);
         }
 
-        /// <summary>n interior points at arc lengths L·k/(n+1), k = 1..n, from start to end.</summary>
+        /// <summary>The n - 1 interior points that split the curve into n equal lengths, from start to end.</summary>
         public Point[] PointsAtEqualSegmentLength(int n)
         {
-            if (n <= 0) return new Point[0];
-            return Enumerable.Range(1, n).Select(k => PointAtParameter((double)k / (n + 1))).ToArray();
+            if (n <= 1) return new Point[0];
+            return Enumerable.Range(1, n - 1).Select(k => PointAtParameter((double)k / n)).ToArray();
         }
 
         public Curve TrimByStartParameter(double startParameter)

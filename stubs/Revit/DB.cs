@@ -423,6 +423,14 @@ namespace Autodesk.Revit.DB
             new GeometryElement(objects.Select(o => o is Solid s ? s.Moved(translation) : o));
     }
 
+    /// <summary>A family instance's geometry, as get_Geometry wraps it.</summary>
+    public class GeometryInstance : GeometryObject
+    {
+        private readonly GeometryElement geometry;
+        public GeometryInstance(GeometryElement geometry) { this.geometry = geometry; }
+        public GeometryElement GetInstanceGeometry() => geometry;
+    }
+
     public class Solid : GeometryObject
     {
         public Solid(IEnumerable<Face> faces) { Faces = faces.ToList(); }

@@ -56,8 +56,8 @@ namespace Autodesk.Revit.DB.Structure
 
         public void AddAssociation(ElementId analyticalElementId, ElementId physicalElementId)
         {
-            RemoveAssociation(analyticalElementId);
-            RemoveAssociation(physicalElementId);
+            if (HasAssociation(analyticalElementId) || HasAssociation(physicalElementId))
+                throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("The element already has an association.");
             links[analyticalElementId] = physicalElementId;
             links[physicalElementId] = analyticalElementId;
         }

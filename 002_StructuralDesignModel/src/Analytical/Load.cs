@@ -39,8 +39,7 @@ namespace StructuralDesign.Model.Analytical
         {
             // Version check
             Protect.CheckVersion();
-            // All exceptions are swallowed, so a failed load leaves no result and raises no error
-            // for the graph.
+            // Any exception is logged as a warning, so a failed load is reported to the graph.
             try
             {
                 // Default vectors
@@ -60,8 +59,7 @@ namespace StructuralDesign.Model.Analytical
 
                 // Get revit elements
                 Autodesk.Revit.DB.Structure.AnalyticalModelStick stick = analyticalModelStick == null ? null : (Autodesk.Revit.DB.Structure.AnalyticalModelStick)analyticalModelStick.InternalElement;
-                // A null load case throws here, and the catch below ends the call without creating
-                // a load.
+                // A null load case throws here, and the catch below logs it without creating a load.
                 Autodesk.Revit.DB.Structure.LoadCase lc = (Autodesk.Revit.DB.Structure.LoadCase)loadCase.InternalElement;
 
                 // convert vectors to revit type
@@ -103,8 +101,9 @@ namespace StructuralDesign.Model.Analytical
                 // Force close transaction to avoid editing errors
                 RevitServices.Transactions.TransactionManager.Instance.ForceCloseTransaction();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                DynamoServices.LogWarningMessageEvents.OnLogWarningMessage(e.Message);
             }
         }
     }

@@ -125,6 +125,8 @@ namespace StructuralDesign.Model.AnalyticalModel
                 // The association manager is looked up once and used both to reuse a linked member
                 // and to add or remove the link afterwards.
                 var analyticalToPhysicalAssociationManager = AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(document);
+                // Without an association manager no member is made.
+                if (analyticalToPhysicalAssociationManager == null) return null;
                 
                 if(analyticalToPhysicalAssociationManager != null)
                 {
@@ -192,9 +194,9 @@ namespace StructuralDesign.Model.AnalyticalModel
         public static bool AssociateElement(Element analyticalMember, Element physicalMember, bool editExistingAssociation = false)
         {
             // Check if input elements belong to the allowed categories
-            if (analyticalMember != null)
+            if (analyticalMember != null && physicalMember != null)
             {
-                // Only the analytical input's non-null state guards this check. The list also
+                // Both inputs must be given for this check. The list also
                 // admits analytical nodes, so a node may take the place of a member.
                 var categoryIds = new List<Autodesk.Revit.DB.BuiltInCategory> {
                     Autodesk.Revit.DB.BuiltInCategory.OST_StructuralFraming,
@@ -216,21 +218,20 @@ namespace StructuralDesign.Model.AnalyticalModel
             // returns false instead of throwing.
             if (manager == null) return false;
 
-            bool analyticalMemberHasAssociation = manager.HasAssociation(analyticalMember.InternalElement.Id);
-            bool structureMemberHasAssociation = manager.HasAssociation(physicalMember.InternalElement.Id);
+            bool analyticalMemberHasAssociation = analyticalMember != null && manager.HasAssociation(analyticalMember.InternalElement.Id);
+            bool structureMemberHasAssociation = physicalMember != null && manager.HasAssociation(physicalMember.InternalElement.Id);
 
             if(analyticalMember != null && physicalMember != null)
             {
-                // With editExistingAssociation set, only one existing link is broken. The
-                // analytical side's link is checked first, so the physical side's link is cleared
-                // only when the analytical member has none.
+                // With editExistingAssociation set, the existing link of each input is broken. The
+                // physical side is asked again, as the first removal may have freed it.
                 if (analyticalMemberHasAssociation && editExistingAssociation)
                 {
                     RevitServices.Transactions.TransactionManager.Instance.EnsureInTransaction(document);
                     manager.RemoveAssociation(analyticalMember.InternalElement.Id);
                     RevitServices.Transactions.TransactionManager.Instance.TransactionTaskDone();
                 }
-                else if (structureMemberHasAssociation && editExistingAssociation)
+                if (manager.HasAssociation(physicalMember.InternalElement.Id) && editExistingAssociation)
                 {
                     RevitServices.Transactions.TransactionManager.Instance.EnsureInTransaction(document);
                     manager.RemoveAssociation(physicalMember.InternalElement.Id);
@@ -325,11 +326,12 @@ namespace StructuralDesign.Model.AnalyticalModel
             var document = RevitServices.Persistence.DocumentManager.Instance.CurrentDBDocument;
             var revitElement = element.InternalElement;
             var parameter = revitElement.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.STRUCTURAL_MATERIAL_PARAM);
-            var materialId = parameter.AsElementId();
+            var materialId = parameter == null ? Autodesk.Revit.DB.ElementId.InvalidElementId : parameter.AsElementId();
             var material = document.GetElement(materialId) as Autodesk.Revit.DB.Material;
+            // The material is applied only when the parameter exists and names a material.
+            if (material == null) return;
             var materialDS = ElementWrapper.ToDSType(material, false);
 
-            // The material is applied only when the parameter exists.
             if(parameter != null)
                 SetMaterial(analiticalMember, materialDS as Revit.Elements.Material);
         }

@@ -86,14 +86,14 @@ namespace StructuralDesign.Model.Load
                     pointLoadTypeElem = (PointLoadType)dbDoc.GetElement(pointLoadTypeId);
                 }
 
+                // The load case id is read before the load is created, so a null case creates nothing.
+                ElementId lCaseId = lCase.Id;
                 // EnsureInTransaction reuses the transaction Dynamo already has open, if there is
                 // one. TransactionTaskDone marks this node's part as finished without committing
                 // it.
                 TransactionManager.Instance.EnsureInTransaction(dbDoc);
                 PointLoad pointLoad = PointLoad.Create(dbDoc, elem.Id, sel, pointForceVector, pointMomentVector, pointLoadTypeElem);
-                // The load case is assigned after creation, so a null load case throws once the
-                // load already exists in the open transaction.
-                pointLoad.LoadCaseId = lCase.Id;
+                pointLoad.LoadCaseId = lCaseId;
                 pointLoad.OrientTo = orient;
                 TransactionManager.Instance.TransactionTaskDone();
                 // Outputs
@@ -152,9 +152,11 @@ namespace StructuralDesign.Model.Load
                     areaLoadTypeElem = (AreaLoadType)dbDoc.GetElement(areaLoadTypeId);
                 }
 
+                // The load case id is read before the load is created, so a null case creates nothing.
+                ElementId lCaseId = lCase.Id;
                 TransactionManager.Instance.EnsureInTransaction(dbDoc);
                 AreaLoad areaLoad = AreaLoad.Create(dbDoc, elem.Id, areaForceVector, areaLoadTypeElem);
-                areaLoad.LoadCaseId = lCase.Id;
+                areaLoad.LoadCaseId = lCaseId;
                 areaLoad.OrientTo = orient;
                 // IsProjected is set after creation because the creation call used here does not
                 // take it.
@@ -220,8 +222,8 @@ namespace StructuralDesign.Model.Load
                 DynamoUnits.Vector dynamoMomentVector2 = momentVector2;
                 XYZ lineForceVector2 = dynamoForceVector2.ToRevitType(false);
                 XYZ lineMomentVector2 = dynamoMomentVector2.ToRevitType(false);
-                // The load case is read here, after the vectors, and only used after creation. A
-                // wrong element type fails the cast and is logged as a warning.
+                // The load case is read here, after the vectors. A wrong element type fails the
+                // cast and is logged as a warning.
                 LoadCase lCase = loadCase == null ? null : (LoadCase)loadCase.InternalElement;
                 LoadOrientTo orient; Enum.TryParse(orientTo, out orient);
                 ElementId lineLoadTypeId = null; LineLoadType lineLoadTypeElem = null;
@@ -244,11 +246,13 @@ namespace StructuralDesign.Model.Load
                     lineLoadTypeElem = (LineLoadType)dbDoc.GetElement(lineLoadTypeId);
                 }
 
+                // The load case id is read before the load is created, so a null case creates nothing.
+                ElementId lCaseId = lCase.Id;
                 TransactionManager.Instance.EnsureInTransaction(dbDoc);
                 // Create takes only the first end's vectors. The second end is written afterwards,
                 // so the load is briefly uniform with end-1 values inside the transaction.
                 LineLoad lineLoad = LineLoad.Create(dbDoc, elem.Id, lineForceVector1, lineMomentVector1, lineLoadTypeElem);
-                lineLoad.LoadCaseId = lCase.Id;
+                lineLoad.LoadCaseId = lCaseId;
                 lineLoad.OrientTo = orient;
                 lineLoad.ForceVector2 = lineForceVector2;
                 lineLoad.MomentVector2 = lineMomentVector2;

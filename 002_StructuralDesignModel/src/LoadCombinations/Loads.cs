@@ -65,17 +65,17 @@ namespace StructuralDesign.Model.LoadCombinations
             try
             {
                 Document dbDoc = DocumentManager.Instance.CurrentDBDocument;
-                // Type and state that fail to parse fall back to each enum's default member,
-                // without a warning.
-                LoadCombinationType lCombType; Enum.TryParse(type, out lCombType);
-                LoadCombinationState lCombState; Enum.TryParse(state, out lCombState);
+                // A type or state that names no member throws and is logged as a warning.
+                LoadCombinationType lCombType = (LoadCombinationType)Enum.Parse(typeof(LoadCombinationType), type);
+                LoadCombinationState lCombState = (LoadCombinationState)Enum.Parse(typeof(LoadCombinationState), state);
                 TransactionManager.Instance.EnsureInTransaction(dbDoc);
                 // The combination is created first and then filled. If SetComponents throws, the
-                // empty combination stays in the open transaction and the node returns null.
+                // empty combination is deleted again and the node returns null.
                 LoadCombination loadCombination = Autodesk.Revit.DB.Structure.LoadCombination.Create(dbDoc, name, lCombType, lCombState);
                 // The list is passed straight to SetComponents. A null or empty list is left for
                 // Revit to accept or reject.
-                loadCombination.SetComponents(components);
+                try { loadCombination.SetComponents(components); }
+                catch (Exception) { dbDoc.Delete(loadCombination.Id); throw; }
                 TransactionManager.Instance.TransactionTaskDone();
                 return loadCombination.ToDSType(false);
             }
@@ -100,8 +100,8 @@ namespace StructuralDesign.Model.LoadCombinations
             {
                 Document dbDoc = DocumentManager.Instance.CurrentDBDocument;
                 Element natureElem = nature == null ? null : nature.InternalElement;
-                // An unknown category string silently becomes the enum default.
-                LoadCaseCategory cat; Enum.TryParse(loadCaseCategory, out cat);
+                // An unknown category string throws and is logged as a warning.
+                LoadCaseCategory cat = (LoadCaseCategory)Enum.Parse(typeof(LoadCaseCategory), loadCaseCategory);
                 TransactionManager.Instance.EnsureInTransaction(dbDoc);
                 // The nature input is required. A null nature throws when its Id is read and is
                 // logged as a warning.

@@ -94,8 +94,13 @@ namespace StructuralDesign.Model.Opening
                 }
 
             }
-            // The direct cast throws if that largest face is not planar.
-            var Planar_Face = (PlanarFace)hostFace;
+            // A host whose largest face is not planar, such as a curved wall, gives the dict of nulls.
+            var Planar_Face = hostFace as PlanarFace;
+            if (Planar_Face == null)
+            {
+                LogWarningMessageEvents.OnLogWarningMessage("The host's largest face is not planar.");
+                return dict;
+            }
 
             //extraction geometry
             Normal_XYZ = Planar_Face.FaceNormal;
@@ -284,11 +289,10 @@ namespace StructuralDesign.Model.Opening
             FamilyInstance famInst = (FamilyInstance)el;
             ParameterSet famInstPrms = famInst.Parameters;
 
-            // Comparing the display string to "Yes" depends on the UI language showing Yes for a
-            // true value.
+            // The yes/no value is read as its integer, 1 for yes, whatever the UI language.
             Parameter isRebarHostPrm = el.get_Parameter(BuiltInParameter.STRUCTURAL_ELEM_CAN_HOST_REBAR);
 
-            if (isRebarHostPrm.AsValueString() != "Yes")
+            if (isRebarHostPrm.AsInteger() != 1)
             {
                 LogWarningMessageEvents.OnLogWarningMessage("The element you selected can't host rebar.");
                 return returnOutput;

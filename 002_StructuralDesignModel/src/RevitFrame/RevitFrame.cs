@@ -25,7 +25,7 @@ namespace StructuralDesign.Model.RevitFrame
             //Check your revit API version compatibility
             Protect.CheckVersion();
             // Only the three Revit argument exceptions are caught; any other exception propagates
-            // to Dynamo, and the transaction started below is not ended in that case.
+            // to Dynamo. The transaction started below is ended in every case.
             try
             {
                 //Convert dynamo element to Revit family instance element type
@@ -49,8 +49,6 @@ namespace StructuralDesign.Model.RevitFrame
                 
                 
 
-                //Revit element modification end
-                Revit.Transaction.Transaction.End(inputElement);
                 // Returns the input wrapper rather than a new element, since the member is
                 // modified in place.
                 return structuralFraming;
@@ -72,6 +70,11 @@ namespace StructuralDesign.Model.RevitFrame
             {
                 LogWarningMessageEvents.OnLogWarningMessage("The input element is not of a structural framing category.");
                 return null;
+            }
+            finally
+            {
+                //Revit element modification end
+                Revit.Transaction.Transaction.End(structuralFraming);
             }
         }
 
@@ -98,8 +101,6 @@ namespace StructuralDesign.Model.RevitFrame
                 //Node main instructions
                 StructuralFramingUtils.FlipEnds(inputElement);
 
-                //Revit element modification end
-                Revit.Transaction.Transaction.End(inputElement);
                 return structuralFraming;
             }
 
@@ -119,6 +120,11 @@ namespace StructuralDesign.Model.RevitFrame
             {
                 LogWarningMessageEvents.OnLogWarningMessage("The input element is not of a structural framing category.");
                 return null;
+            }
+            finally
+            {
+                //Revit element modification end
+                Revit.Transaction.Transaction.End(structuralFraming);
             }
         }
 

@@ -41,9 +41,8 @@ namespace StructuralDesign.Model.SpatialTrussType1
 
                 //Create a curve points
                 var cpointsAll = CreateCurvePointsWithoutEnds(cC2, divisionA - 1, divisionB - 1);
-                // Passing division minus one matches the interior point count the grid steps
-                // expect. With the default divisionA 10, each side gets 9 interior points
-                // requested.
+                // Division minus one splits each side into that many segments. With the default
+                // divisionA 10, each side gets 8 interior points, so a row has 10 nodes and 9 cells.
                 var cpoints = CreateCurvePoints(cC2, cP, divisionA - 1, divisionB - 1);
 
                 //First an last chords
@@ -75,9 +74,8 @@ namespace StructuralDesign.Model.SpatialTrussType1
                 var diagonals = Diagonals(fourPoints, nodes);      //Find diagonal members
 
                 // The flat node list comes in FourPoints order (row by row), so cutting it every
-                // divisionA nodes rebuilds the rows. This only lines up when each top row has
-                // divisionA cells.
-                var nodesMatrix = OrganizeBottomChordNodes(nodes, divisionA);
+                // divisionA - 1 nodes, the cells of each top row, rebuilds the rows.
+                var nodesMatrix = OrganizeBottomChordNodes(nodes, divisionA - 1);
 
                 var lastChord = CreateChord(nodesMatrix);
 
@@ -371,6 +369,8 @@ namespace StructuralDesign.Model.SpatialTrussType1
                 var line2 = Line.ByStartPointEndPoint(points[1], points[2]);
 
                 var inters = line1.Intersect(line2);
+                line1.Dispose();
+                line2.Dispose();
                 // Non-planar (skewed) cells have diagonals that do not meet, so the result is
                 // null.
                 var pt = inters.Count() > 0 ? inters.First() as Point : null;
@@ -478,7 +478,7 @@ namespace StructuralDesign.Model.SpatialTrussType1
                 //Find diagonal members
                 var diagonals = Diagonals(fourPoints, nodes);
 
-                var nodesMatrix = OrganizeBottomChordNodes(nodes, divisionA);
+                var nodesMatrix = OrganizeBottomChordNodes(nodes, divisionA - 1);
                 //Bottom chord members
                 var lastChord = CreateChord(nodesMatrix);
                 var addLast = CreateChord(nodesMatrix.Select(inner =>
