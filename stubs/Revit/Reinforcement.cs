@@ -66,8 +66,10 @@ namespace Autodesk.Revit.DB.Structure
 
     internal static class Defaults
     {
+        /// <summary>Like every change to the model, a new type needs an open transaction.</summary>
         internal static ElementId Create(Document doc, ElementTypeGroup group, ElementType type)
         {
+            if (!doc.IsModifiable) throw new Autodesk.Revit.Exceptions.ModificationOutsideTransactionException("Attempt to modify the model outside of transaction.");
             doc.Add(type);
             doc.SetDefaultElementTypeId(group, type.Id);
             return type.Id;

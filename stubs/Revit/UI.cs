@@ -125,4 +125,9 @@ namespace Autodesk.Revit.Exceptions
     {
         public OperationCanceledException(string message) : base(message) { }
     }
+
+    public class ModificationOutsideTransactionException : ApplicationException
+    {
+        public ModificationOutsideTransactionException(string message) : base(message) { }
+    }
 }

@@ -59,6 +59,9 @@ namespace StructuralDesign.Rebar.FabricArea
 
             var lapSplice_Position = StringToFabricLapSplicePosition(lapSplicePosition);
 
+            // Begin transaction
+            TransactionManager.Instance.EnsureInTransaction(document);
+
             Autodesk.Revit.DB.ElementId fabricSheetTypeId_;
             if (fabricSheetTypeId == null)
             {
@@ -76,9 +79,6 @@ namespace StructuralDesign.Rebar.FabricArea
             {
                 fabricAreaTypeId = Autodesk.Revit.DB.Structure.FabricAreaType.CreateDefaultFabricAreaType(document);
             }
-
-            // Begin transaction
-            TransactionManager.Instance.EnsureInTransaction(document);
 
             var fabricArea = RevitFabricArea.Create(document, host, majorDir, fabricAreaTypeId, fabricSheetTypeId_);
             fabricArea.FabricLocation = location_type;
