@@ -99,6 +99,13 @@ namespace StructuralDesign.Tests
         }
 
         [Fact]
+        public void APathOnTheFrontFaceIsWrappedAsTheGraphsOwnElement()
+        {
+            DSElement path = Path.CreateByCurveAndShapeCode(W(Model.Wall), WallTop());
+            Assert.Equal((0, false), (P(path, "PATH_REINF_FACE").AsInteger(), path.IsRevitOwned));
+        }
+
+        [Fact]
         public void FabricAreaLaysADefaultSheetWhereAskedAndLeavesItWhenRemoved()
         {
             DSElement area = Fabric.Create(W(Model.Floor), Vector.ByCoordinates(0, 1, 0), null, "BottomOrInternal", "MinorPassingStagger", -20);

@@ -95,7 +95,7 @@ namespace StructuralDesign.Rebar.PathReinforcement
             TransactionManager.Instance.TransactionTaskDone();
             TransactionManager.Instance.ForceCloseTransaction();
 
-            return ElementWrapper.ToDSType(pathReinforcement, face);
+            return ElementWrapper.ToDSType(pathReinforcement, false);
         }
 
         /// <summary>
