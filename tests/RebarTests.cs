@@ -101,7 +101,8 @@ namespace StructuralDesign.Tests
             var curves = (Curve[])straight["Curves"];
             // The window's right edge is at x 3498 mm; a 12 bar in a 10 stirrup (table: 4.08 and 1.93) moves 41.01 into the wall.
             Assert.Equal("3539.01 42.92 814.4", Show(curves[0].StartPoint));
-            Assert.Equal(new[] { 85.84, 109.84, 85.84, 109.84 }, ((double[])straight["ArrayLength"]).Select(R));
+            // Each second layer lies at the opposite face: side bars at y ±42.92, horizontal bars (moved without exp) at y ±59.
+            Assert.Equal(new[] { 85.84, 118, 85.84, 118 }, ((double[])straight["ArrayLength"]).Select(R));
             Assert.Equal(-1, ((Vector[])straight["Vector"])[1].Y);
 
             var diagonal = (Curve[])Designs.OpeningDiagonalRebarCurves((Point[])window["Points"], plane, 1000, 100, 25, 12, 12, "Windows")["Curves"];

@@ -183,7 +183,7 @@ namespace StructuralDesign.Rebar
                 // For hostWidth 200, cover 25, stirrup 10, bar 12, exp 4.08 this gives 200 - 50 -
                 // 20 - 36 - 8.16 = 85.84.
                 arrayLength1 = hostWidth - 2 * cover - 2 * stirrupDiameter - 3 * rebarDiameter - 2 * exp;
-                arrayLength2 = hostWidth - 2 * cover - 2 * stirrupDiameter - 1 * rebarDiameter - 2 * exp;
+                arrayLength2 = hostWidth - 2 * cover - 2 * stirrupDiameter - 1 * rebarDiameter;
                 arrayLength3 = arrayLength1;
                 arrayLength4 = arrayLength2;
             }
