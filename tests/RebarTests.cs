@@ -153,7 +153,7 @@ namespace StructuralDesign.Tests
             var rebar = WallBar();
             SetHookRotationAngle(rebar, 270, 1);
             SetHookRotationAngle(rebar, -45);
-            Assert.Equal((45.0, 90.0), (R(GetHookRotationAngle(rebar)), R(GetHookRotationAngle(rebar, 1))));
+            Assert.Equal((315.0, 270.0), (R(GetHookRotationAngle(rebar)), R(GetHookRotationAngle(rebar, 1))));
 
             Assert.Equal(Model.Coupler.Id, Internal(SetEndTreatment(rebar, Ds(Model.Coupler), 1)).GetEndTreatmentTypeId(1));
             Assert.Equal(ElementId.InvalidElementId, Internal(SetEndTreatment(rebar, null, 1)).GetEndTreatmentTypeId(1));

@@ -330,12 +330,9 @@ namespace StructuralDesign.Rebar
                 Rebar _rebar = (Rebar)rebar.InternalElement;
                 
 
-                // Degrees become radians, and the cos then acos round trip folds the angle into 0
-                // to π. For example, 270° becomes 3π/2, its cosine is 0, and acos gives π/2, so
-                // 90° is what gets stored. Negative inputs fold the same way, so -45° becomes π/4.
-                hookRotationAngle = (2 * Math.PI / 360) * hookRotationAngle;
-                double _cos = Math.Cos(hookRotationAngle);
-                hookRotationAngle = Math.Acos(_cos);
+                // The angle is taken into 0 to 360° and then to radians, so it keeps its side of
+                // the turn. For example, 270° becomes 3π/2 and -45° becomes 315°, that is 7π/4.
+                hookRotationAngle = (2 * Math.PI / 360) * ((hookRotationAngle % 360 + 360) % 360);
 
                 // Every change goes through the shared Dynamo transaction manager, so these edits
                 // join the graph's open transaction instead of opening one of their own.

@@ -206,7 +206,7 @@ namespace Autodesk.Revit.DB.Structure
 
         public void SetHookRotationAngle(double angle, int end)
         {
-            if (angle < 0 || angle > Math.PI) throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("The angle must be from 0 to pi.");
+            if (angle < 0 || angle >= 2 * Math.PI) throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("The angle must be from 0 up to 2 pi.");
             hookRotations[End(end)] = angle;
         }
 
