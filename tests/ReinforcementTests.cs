@@ -50,7 +50,7 @@ namespace StructuralDesign.Tests
             Assert.Equal(new[] { 1, 0, 1, 0 }, Each(area, "REBAR_SYSTEM_ACTIVE_", p => p.AsInteger()));
             Assert.Equal(new[] { Model.Bar12.Id, defaultBar, Model.Bar10.Id, defaultBar }, Each(area, "REBAR_SYSTEM_BAR_TYPE_", p => p.AsElementId()));
             Assert.Equal(new[] { 200.0, 300, 150, 250 }, Each(area, "REBAR_SYSTEM_SPACING_", Mm));
-            Assert.Equal(new[] { 5.0, 4, 3, 2 }, Each(area, "REBAR_SYSTEM_NUMBER_OF_LINES_", p => p.AsDouble()));
+            Assert.Equal(new[] { 5, 4, 3, 2 }, Each(area, "REBAR_SYSTEM_NUMBER_OF_LINES_", p => p.AsInteger()));
             Assert.Equal(2, P(area, "REBAR_SYSTEM_LAYOUT_RULE").AsInteger());
 
             DSElement hook = W(Model.Hook90);

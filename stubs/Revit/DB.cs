@@ -219,7 +219,8 @@ namespace Autodesk.Revit.DB
             return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        public bool Set(double v) => Store(v, null);
+        /// <summary>An integer parameter refuses a double, as in Revit: false, and nothing is stored.</summary>
+        public bool Set(double v) => !(value is int) && Store(v, null);
         public bool Set(int v) => Store(v, null);
         public bool Set(ElementId v) => Store(v, null);
 

@@ -324,7 +324,7 @@ namespace Autodesk.Revit.DB.Structure
                 area.AddParameter(new Parameter("Active " + layer, 1, Layer("REBAR_SYSTEM_ACTIVE_", layer)));
                 area.AddParameter(new Parameter("Bar Type " + layer, rebarBarTypeId, Layer("REBAR_SYSTEM_BAR_TYPE_", layer)));
                 area.AddParameter(new Parameter("Spacing " + layer, 1.0, Layer("REBAR_SYSTEM_SPACING_", layer)));
-                area.AddParameter(new Parameter("Number Of Lines " + layer, 0.0, Layer("REBAR_SYSTEM_NUMBER_OF_LINES_", layer)));
+                area.AddParameter(new Parameter("Number Of Lines " + layer, 0, Layer("REBAR_SYSTEM_NUMBER_OF_LINES_", layer)));
                 area.AddParameter(new Parameter("Hook Type " + layer, rebarHookTypeId, Layer("REBAR_SYSTEM_HOOK_TYPE_", layer)));
                 area.AddParameter(new Parameter("Hook Orientation " + layer, 0, Layer("REBAR_SYSTEM_HOOK_ORIENT_", layer)));
             }

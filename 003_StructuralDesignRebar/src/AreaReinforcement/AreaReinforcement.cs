@@ -282,11 +282,11 @@ namespace StructuralDesign.Rebar.AreaReinforcement
         private static void SetNumberOfLinesParameter(Autodesk.Revit.DB.Structure.AreaReinforcement areaReinforcement, BuiltInParameter parameterName, double number)
         {
             var param = areaReinforcement.get_Parameter(parameterName);
-            // The line count is taken as a double, and a zero or negative value keeps the existing
-            // count.
+            // The line count is taken as a double and written as the whole number the integer
+            // parameter holds, and a zero or negative value keeps the existing count.
             if (param != null && !param.IsReadOnly && number > 0d)
             {
-                param.Set(number);
+                param.Set(Convert.ToInt32(number));
             }
         }
 
