@@ -36,6 +36,7 @@ namespace StructuralDesign.Tests
 
         private static RevitRebar Internal(DSElement rebar) => (RevitRebar)rebar.InternalElement;
         private static string Name(object element) => ((DSElement)element).InternalElement.Name;
+        private static string Rule(DSElement rebar) => Internal(rebar).get_Parameter(BuiltInParameter.REBAR_ELEM_LAYOUT_RULE).AsValueString();
 
         private static IEnumerable<object> Covers(Autodesk.Revit.DB.Element host) =>
             RebarHostCover(Ds(host)).Values.Select(v => v == null ? null : (object)R((double)v));
@@ -48,7 +49,7 @@ namespace StructuralDesign.Tests
             var props = RebarProperties(rebar);
             Assert.Equal(RebarStyle.StirrupTie, Internal(rebar).Style);
             Assert.Equal(12, R(RebarDiameter(rebar)));
-            Assert.Equal("Single", props["Rebar Style"]);
+            Assert.Equal("StirrupTie", props["Rebar Style"]);
             Assert.Equal(("12M", "Standard - 90 deg."), (Name(props["Rebar Bar Type"]), Name(props["Rebar Hook Type At Start"])));
             Assert.Null(props["Rebar Hook Type At End"]);
             Assert.Equal((RebarHookOrientation.Right, RebarHookOrientation.Left), (props["Rebar Hook Orientation At Start"], props["Rebar Hook Orientation At End"]));
@@ -79,7 +80,7 @@ namespace StructuralDesign.Tests
             (string, int, double) Laid(DSElement r)
             {
                 int n = Internal(r).NumberOfBarPositions;
-                return ((string)RebarProperties(r)["Rebar Style"], n, R(RebarCenterlineCurves(r, barPositionIndex: n - 1)[0].StartPoint.Y));
+                return (Rule(r), n, R(RebarCenterlineCurves(r, barPositionIndex: n - 1)[0].StartPoint.Y));
             }
 
             Assert.Equal(("NumberWithSpacing", 3, 30.0), Laid(Layout.SetLayoutAsNumberWithSpacing(rebar, 3, 40)));
@@ -209,7 +210,7 @@ namespace StructuralDesign.Tests
             var rebar = WallBar();
             Assert.Same(rebar, Layout.SetLayoutAsFixedNumber(rebar, 100, 1));
             Assert.Same(rebar, Layout.SetLayoutAsFixedNumber(rebar, 0, 3));
-            Assert.Equal("Single", RebarProperties(rebar)["Rebar Style"]);
+            Assert.Equal("Single", Rule(rebar));
         }
 
         [Fact]

@@ -228,7 +228,7 @@ namespace StructuralDesign.Rebar
 
             Dictionary<string, object> _rebarData = new Dictionary<string, object>();
 
-            Autodesk.Revit.DB.Parameter _styleParameter = ((Autodesk.Revit.DB.Element)_intRebarCast).get_Parameter(BuiltInParameter.REBAR_ELEM_LAYOUT_RULE);
+            Autodesk.Revit.DB.Parameter _styleParameter = ((Autodesk.Revit.DB.Element)_intRebarCast).get_Parameter(BuiltInParameter.REBAR_ELEM_HOOK_STYLE);
             _rebarData.Add("Rebar Style", _styleParameter.AsValueString());
 
             Autodesk.Revit.DB.Parameter _barTypeParameter = ((Autodesk.Revit.DB.Element)_intRebarCast).get_Parameter(BuiltInParameter.REBAR_BAR_TYPE);

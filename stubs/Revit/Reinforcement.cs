@@ -126,7 +126,7 @@ namespace Autodesk.Revit.DB.Structure
         private bool hookLengthOverride;
 
         public XYZ Normal { get; private set; }
-        public RebarStyle Style { get; private set; }
+        public RebarStyle Style => (RebarStyle)get_Parameter(BuiltInParameter.REBAR_ELEM_HOOK_STYLE).AsInteger();
         public int NumberOfBarPositions { get; internal set; } = 1;
         public double ArrayLength { get; internal set; }
         public bool BarsOnNormalSide { get; internal set; } = true;
@@ -141,6 +141,7 @@ namespace Autodesk.Revit.DB.Structure
             rebar.curves = curves.ToList();
             rebar.AddParameter(new Parameter("Bar Diameter", barType.BarDiameter, BuiltInParameter.REBAR_ELEM_BAR_DIAMETER, true));
             rebar.AddParameter(new Parameter("Layout Rule", (int)RebarLayoutRule.Single, BuiltInParameter.REBAR_ELEM_LAYOUT_RULE, false, "Single"));
+            rebar.AddParameter(new Parameter("Style", (int)RebarStyle.Standard, BuiltInParameter.REBAR_ELEM_HOOK_STYLE, true, "Standard"));
             rebar.AddParameter(new Parameter("Type", barType.Id, BuiltInParameter.REBAR_BAR_TYPE, true));
             rebar.AddParameter(new Parameter("Start Hook", startHook?.Id ?? ElementId.InvalidElementId, BuiltInParameter.REBAR_HOOK_TYPE_AT_START));
             rebar.AddParameter(new Parameter("End Hook", endHook?.Id ?? ElementId.InvalidElementId, BuiltInParameter.REBAR_HOOK_TYPE_AT_END));
@@ -156,7 +157,7 @@ namespace Autodesk.Revit.DB.Structure
             if (Defaults.Required(norm, "norm").GetLength() < 1e-9)
                 throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("The normal must not be a zero vector.");
             Rebar rebar = Make(doc, barType, host, norm.Normalize(), curves, startHook, endHook, shape);
-            rebar.Style = style;
+            rebar.get_Parameter(BuiltInParameter.REBAR_ELEM_HOOK_STYLE).Store((int)style, style.ToString());
             rebar.hookOrientations[0] = startHookOrient;
             rebar.hookOrientations[1] = endHookOrient;
             return rebar;
