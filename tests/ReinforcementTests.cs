@@ -99,6 +99,18 @@ namespace StructuralDesign.Tests
         }
 
         [Fact]
+        public void HooksLeftNullPassOverAMissingOrReadOnlyHookParameter()
+        {
+            var path = Doc.Add(new PathReinforcement());
+            path.AddParameter(new Parameter("Primary Bar - Start Hook Type", Model.Hook90.Id, BuiltInParameter.PATH_REINF_HOOK_TYPE_1, true));
+            var area = Doc.Add(new AreaReinforcement());
+            area.AddParameter(new Parameter("Hook Type TOP_DIR_1", Model.Hook90.Id, BuiltInParameter.REBAR_SYSTEM_HOOK_TYPE_TOP_DIR_1, true));
+            Path.SetHooks(W(path));
+            Area.SetHooks(W(area));
+            Assert.Equal(new[] { Model.Hook90.Id, Model.Hook90.Id }, new[] { P(W(path), "PATH_REINF_HOOK_TYPE_1"), P(W(area), "REBAR_SYSTEM_HOOK_TYPE_TOP_DIR_1") }.Select(p => p.AsElementId()));
+        }
+
+        [Fact]
         public void APathOnTheFrontFaceIsWrappedAsTheGraphsOwnElement()
         {
             DSElement path = Path.CreateByCurveAndShapeCode(W(Model.Wall), WallTop());

@@ -299,7 +299,7 @@ namespace StructuralDesign.Rebar.AreaReinforcement
             {
                 param.Set(hookType.Id);
             }
-            else if (hookType == null)
+            else if (param != null && !param.IsReadOnly && hookType == null)
             {
                 // A null hook input clears the hook on that layer. This differs from bar types,
                 // where a null input keeps the previous value.

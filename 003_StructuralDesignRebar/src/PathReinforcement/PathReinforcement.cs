@@ -371,7 +371,7 @@ namespace StructuralDesign.Rebar.PathReinforcement
             {
                 parameter.Set(rht.Id);
             }
-            else if (rht == null)
+            else if (parameter != null && !parameter.IsReadOnly && rht == null)
             {
                 parameter.Set(Autodesk.Revit.DB.ElementId.InvalidElementId);
             }
