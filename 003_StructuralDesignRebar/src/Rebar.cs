@@ -263,6 +263,10 @@ namespace StructuralDesign.Rebar
         {
             Protection.CheckVersion();
 
+            // validate input parameter
+            if (!ValidateRebarInput(rebar))
+                return null;
+
             Rebar _rebar = (Rebar)rebar.InternalElement;
 
             // True keeps only the planar curves, and false includes every multiplanar curve.
@@ -400,7 +404,11 @@ namespace StructuralDesign.Rebar
                 LogWarningMessageEvents.OnLogWarningMessage("rebarEnd must be 0 or 1.");
                 return null;
             }
-
+            catch (NullReferenceException)
+            {
+                LogWarningMessageEvents.OnLogWarningMessage("Input parameters cannot be null.");
+                return null;
+            }
         }
 
         // Set Hook Override
