@@ -36,6 +36,7 @@ namespace StructuralDesign.Tests
 
         private static RevitRebar Internal(DSElement rebar) => (RevitRebar)rebar.InternalElement;
         private static string Name(object element) => ((DSElement)element).InternalElement.Name;
+        private static string Rule(DSElement rebar) => Internal(rebar).get_Parameter(BuiltInParameter.REBAR_ELEM_LAYOUT_RULE).AsValueString();
 
         private static IEnumerable<object> Covers(Autodesk.Revit.DB.Element host) =>
             RebarHostCover(Ds(host)).Values.Select(v => v == null ? null : (object)R((double)v));
@@ -48,7 +49,7 @@ namespace StructuralDesign.Tests
             var props = RebarProperties(rebar);
             Assert.Equal(RebarStyle.StirrupTie, Internal(rebar).Style);
             Assert.Equal(12, R(RebarDiameter(rebar)));
-            Assert.Equal("Single", props["Rebar Style"]);
+            Assert.Equal("StirrupTie", props["Rebar Style"]);
             Assert.Equal(("12M", "Standard - 90 deg."), (Name(props["Rebar Bar Type"]), Name(props["Rebar Hook Type At Start"])));
             Assert.Null(props["Rebar Hook Type At End"]);
             Assert.Equal((RebarHookOrientation.Right, RebarHookOrientation.Left), (props["Rebar Hook Orientation At Start"], props["Rebar Hook Orientation At End"]));
@@ -79,7 +80,7 @@ namespace StructuralDesign.Tests
             (string, int, double) Laid(DSElement r)
             {
                 int n = Internal(r).NumberOfBarPositions;
-                return ((string)RebarProperties(r)["Rebar Style"], n, R(RebarCenterlineCurves(r, barPositionIndex: n - 1)[0].StartPoint.Y));
+                return (Rule(r), n, R(RebarCenterlineCurves(r, barPositionIndex: n - 1)[0].StartPoint.Y));
             }
 
             Assert.Equal(("NumberWithSpacing", 3, 30.0), Laid(Layout.SetLayoutAsNumberWithSpacing(rebar, 3, 40)));
@@ -101,7 +102,8 @@ namespace StructuralDesign.Tests
             var curves = (Curve[])straight["Curves"];
             // The window's right edge is at x 3498 mm; a 12 bar in a 10 stirrup (table: 4.08 and 1.93) moves 41.01 into the wall.
             Assert.Equal("3539.01 42.92 814.4", Show(curves[0].StartPoint));
-            Assert.Equal(new[] { 85.84, 109.84, 85.84, 109.84 }, ((double[])straight["ArrayLength"]).Select(R));
+            // Each second layer lies at the opposite face: side bars at y ±42.92, horizontal bars (moved without exp) at y ±59.
+            Assert.Equal(new[] { 85.84, 118, 85.84, 118 }, ((double[])straight["ArrayLength"]).Select(R));
             Assert.Equal(-1, ((Vector[])straight["Vector"])[1].Y);
 
             var diagonal = (Curve[])Designs.OpeningDiagonalRebarCurves((Point[])window["Points"], plane, 1000, 100, 25, 12, 12, "Windows")["Curves"];
@@ -152,7 +154,7 @@ namespace StructuralDesign.Tests
             var rebar = WallBar();
             SetHookRotationAngle(rebar, 270, 1);
             SetHookRotationAngle(rebar, -45);
-            Assert.Equal((45.0, 90.0), (R(GetHookRotationAngle(rebar)), R(GetHookRotationAngle(rebar, 1))));
+            Assert.Equal((315.0, 270.0), (R(GetHookRotationAngle(rebar)), R(GetHookRotationAngle(rebar, 1))));
 
             Assert.Equal(Model.Coupler.Id, Internal(SetEndTreatment(rebar, Ds(Model.Coupler), 1)).GetEndTreatmentTypeId(1));
             Assert.Equal(ElementId.InvalidElementId, Internal(SetEndTreatment(rebar, null, 1)).GetEndTreatmentTypeId(1));
@@ -208,7 +210,7 @@ namespace StructuralDesign.Tests
             var rebar = WallBar();
             Assert.Same(rebar, Layout.SetLayoutAsFixedNumber(rebar, 100, 1));
             Assert.Same(rebar, Layout.SetLayoutAsFixedNumber(rebar, 0, 3));
-            Assert.Equal("Single", RebarProperties(rebar)["Rebar Style"]);
+            Assert.Equal("Single", Rule(rebar));
         }
 
         [Fact]

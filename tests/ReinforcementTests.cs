@@ -50,7 +50,7 @@ namespace StructuralDesign.Tests
             Assert.Equal(new[] { 1, 0, 1, 0 }, Each(area, "REBAR_SYSTEM_ACTIVE_", p => p.AsInteger()));
             Assert.Equal(new[] { Model.Bar12.Id, defaultBar, Model.Bar10.Id, defaultBar }, Each(area, "REBAR_SYSTEM_BAR_TYPE_", p => p.AsElementId()));
             Assert.Equal(new[] { 200.0, 300, 150, 250 }, Each(area, "REBAR_SYSTEM_SPACING_", Mm));
-            Assert.Equal(new[] { 5.0, 4, 3, 2 }, Each(area, "REBAR_SYSTEM_NUMBER_OF_LINES_", p => p.AsDouble()));
+            Assert.Equal(new[] { 5, 4, 3, 2 }, Each(area, "REBAR_SYSTEM_NUMBER_OF_LINES_", p => p.AsInteger()));
             Assert.Equal(2, P(area, "REBAR_SYSTEM_LAYOUT_RULE").AsInteger());
 
             DSElement hook = W(Model.Hook90);
@@ -96,6 +96,25 @@ namespace StructuralDesign.Tests
             Assert.Null(Doc.GetElement(system.Id));
             Assert.Equal(new[] { Model.Bar12.Id, Model.Bar10.Id }, bars.Select(b => b.TypeId));
             Assert.All(bars, b => Assert.Same(b, Doc.GetElement(b.Id)));
+        }
+
+        [Fact]
+        public void HooksLeftNullPassOverAMissingOrReadOnlyHookParameter()
+        {
+            var path = Doc.Add(new PathReinforcement());
+            path.AddParameter(new Parameter("Primary Bar - Start Hook Type", Model.Hook90.Id, BuiltInParameter.PATH_REINF_HOOK_TYPE_1, true));
+            var area = Doc.Add(new AreaReinforcement());
+            area.AddParameter(new Parameter("Hook Type TOP_DIR_1", Model.Hook90.Id, BuiltInParameter.REBAR_SYSTEM_HOOK_TYPE_TOP_DIR_1, true));
+            Path.SetHooks(W(path));
+            Area.SetHooks(W(area));
+            Assert.Equal(new[] { Model.Hook90.Id, Model.Hook90.Id }, new[] { P(W(path), "PATH_REINF_HOOK_TYPE_1"), P(W(area), "REBAR_SYSTEM_HOOK_TYPE_TOP_DIR_1") }.Select(p => p.AsElementId()));
+        }
+
+        [Fact]
+        public void APathOnTheFrontFaceIsWrappedAsTheGraphsOwnElement()
+        {
+            DSElement path = Path.CreateByCurveAndShapeCode(W(Model.Wall), WallTop());
+            Assert.Equal((0, false), (P(path, "PATH_REINF_FACE").AsInteger(), path.IsRevitOwned));
         }
 
         [Fact]

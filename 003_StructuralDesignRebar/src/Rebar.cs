@@ -228,7 +228,7 @@ namespace StructuralDesign.Rebar
 
             Dictionary<string, object> _rebarData = new Dictionary<string, object>();
 
-            Autodesk.Revit.DB.Parameter _styleParameter = ((Autodesk.Revit.DB.Element)_intRebarCast).get_Parameter(BuiltInParameter.REBAR_ELEM_LAYOUT_RULE);
+            Autodesk.Revit.DB.Parameter _styleParameter = ((Autodesk.Revit.DB.Element)_intRebarCast).get_Parameter(BuiltInParameter.REBAR_ELEM_HOOK_STYLE);
             _rebarData.Add("Rebar Style", _styleParameter.AsValueString());
 
             Autodesk.Revit.DB.Parameter _barTypeParameter = ((Autodesk.Revit.DB.Element)_intRebarCast).get_Parameter(BuiltInParameter.REBAR_BAR_TYPE);
@@ -262,6 +262,10 @@ namespace StructuralDesign.Rebar
         public static IList<Curve> RebarCenterlineCurves(Element rebar, bool adjustForSelfIntersection = false, bool suppressHooks = true, bool suppressBendRadius = true, bool multiplanarOption = true, int barPositionIndex = 0)
         {
             Protection.CheckVersion();
+
+            // validate input parameter
+            if (!ValidateRebarInput(rebar))
+                return null;
 
             Rebar _rebar = (Rebar)rebar.InternalElement;
 
@@ -330,12 +334,9 @@ namespace StructuralDesign.Rebar
                 Rebar _rebar = (Rebar)rebar.InternalElement;
                 
 
-                // Degrees become radians, and the cos then acos round trip folds the angle into 0
-                // to π. For example, 270° becomes 3π/2, its cosine is 0, and acos gives π/2, so
-                // 90° is what gets stored. Negative inputs fold the same way, so -45° becomes π/4.
-                hookRotationAngle = (2 * Math.PI / 360) * hookRotationAngle;
-                double _cos = Math.Cos(hookRotationAngle);
-                hookRotationAngle = Math.Acos(_cos);
+                // The angle is taken into 0 to 360° and then to radians, so it keeps its side of
+                // the turn. For example, 270° becomes 3π/2 and -45° becomes 315°, that is 7π/4.
+                hookRotationAngle = (2 * Math.PI / 360) * ((hookRotationAngle % 360 + 360) % 360);
 
                 // Every change goes through the shared Dynamo transaction manager, so these edits
                 // join the graph's open transaction instead of opening one of their own.
@@ -403,7 +404,11 @@ namespace StructuralDesign.Rebar
                 LogWarningMessageEvents.OnLogWarningMessage("rebarEnd must be 0 or 1.");
                 return null;
             }
-
+            catch (NullReferenceException)
+            {
+                LogWarningMessageEvents.OnLogWarningMessage("Input parameters cannot be null.");
+                return null;
+            }
         }
 
         // Set Hook Override

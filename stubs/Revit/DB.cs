@@ -42,7 +42,7 @@ namespace Autodesk.Revit.DB
         INVALID = -1,
         ROTATE_BY_CATEGORY, STRUCTURAL_MATERIAL_PARAM, STRUCTURAL_BEND_DIR_ANGLE, STRUCTURAL_ELEM_CAN_HOST_REBAR,
         CLEAR_COVER_OTHER, CLEAR_COVER_TOP, CLEAR_COVER_EXTERIOR, CLEAR_COVER_BOTTOM, CLEAR_COVER_INTERIOR,
-        REBAR_ELEM_BAR_DIAMETER, REBAR_ELEM_LAYOUT_RULE, REBAR_BAR_TYPE, REBAR_HOOK_TYPE_AT_START, REBAR_HOOK_TYPE_AT_END, REBAR_SHAPE,
+        REBAR_ELEM_BAR_DIAMETER, REBAR_ELEM_LAYOUT_RULE, REBAR_ELEM_HOOK_STYLE, REBAR_BAR_TYPE, REBAR_HOOK_TYPE_AT_START, REBAR_HOOK_TYPE_AT_END, REBAR_SHAPE,
         REBAR_SYSTEM_LAYOUT_RULE,
         REBAR_SYSTEM_ACTIVE_TOP_DIR_1, REBAR_SYSTEM_ACTIVE_TOP_DIR_2, REBAR_SYSTEM_ACTIVE_BOTTOM_DIR_1, REBAR_SYSTEM_ACTIVE_BOTTOM_DIR_2,
         REBAR_SYSTEM_BAR_TYPE_TOP_DIR_1, REBAR_SYSTEM_BAR_TYPE_TOP_DIR_2, REBAR_SYSTEM_BAR_TYPE_BOTTOM_DIR_1, REBAR_SYSTEM_BAR_TYPE_BOTTOM_DIR_2,
@@ -219,7 +219,8 @@ namespace Autodesk.Revit.DB
             return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        public bool Set(double v) => Store(v, null);
+        /// <summary>An integer parameter refuses a double, as in Revit: false, and nothing is stored.</summary>
+        public bool Set(double v) => !(value is int) && Store(v, null);
         public bool Set(int v) => Store(v, null);
         public bool Set(ElementId v) => Store(v, null);
 

@@ -66,8 +66,10 @@ namespace Autodesk.Revit.DB.Structure
 
     internal static class Defaults
     {
+        /// <summary>Like every change to the model, a new type needs an open transaction.</summary>
         internal static ElementId Create(Document doc, ElementTypeGroup group, ElementType type)
         {
+            if (!doc.IsModifiable) throw new Autodesk.Revit.Exceptions.ModificationOutsideTransactionException("Attempt to modify the model outside of transaction.");
             doc.Add(type);
             doc.SetDefaultElementTypeId(group, type.Id);
             return type.Id;
@@ -124,7 +126,7 @@ namespace Autodesk.Revit.DB.Structure
         private bool hookLengthOverride;
 
         public XYZ Normal { get; private set; }
-        public RebarStyle Style { get; private set; }
+        public RebarStyle Style => (RebarStyle)get_Parameter(BuiltInParameter.REBAR_ELEM_HOOK_STYLE).AsInteger();
         public int NumberOfBarPositions { get; internal set; } = 1;
         public double ArrayLength { get; internal set; }
         public bool BarsOnNormalSide { get; internal set; } = true;
@@ -139,6 +141,7 @@ namespace Autodesk.Revit.DB.Structure
             rebar.curves = curves.ToList();
             rebar.AddParameter(new Parameter("Bar Diameter", barType.BarDiameter, BuiltInParameter.REBAR_ELEM_BAR_DIAMETER, true));
             rebar.AddParameter(new Parameter("Layout Rule", (int)RebarLayoutRule.Single, BuiltInParameter.REBAR_ELEM_LAYOUT_RULE, false, "Single"));
+            rebar.AddParameter(new Parameter("Style", (int)RebarStyle.Standard, BuiltInParameter.REBAR_ELEM_HOOK_STYLE, true, "Standard"));
             rebar.AddParameter(new Parameter("Type", barType.Id, BuiltInParameter.REBAR_BAR_TYPE, true));
             rebar.AddParameter(new Parameter("Start Hook", startHook?.Id ?? ElementId.InvalidElementId, BuiltInParameter.REBAR_HOOK_TYPE_AT_START));
             rebar.AddParameter(new Parameter("End Hook", endHook?.Id ?? ElementId.InvalidElementId, BuiltInParameter.REBAR_HOOK_TYPE_AT_END));
@@ -154,7 +157,7 @@ namespace Autodesk.Revit.DB.Structure
             if (Defaults.Required(norm, "norm").GetLength() < 1e-9)
                 throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("The normal must not be a zero vector.");
             Rebar rebar = Make(doc, barType, host, norm.Normalize(), curves, startHook, endHook, shape);
-            rebar.Style = style;
+            rebar.get_Parameter(BuiltInParameter.REBAR_ELEM_HOOK_STYLE).Store((int)style, style.ToString());
             rebar.hookOrientations[0] = startHookOrient;
             rebar.hookOrientations[1] = endHookOrient;
             return rebar;
@@ -204,7 +207,7 @@ namespace Autodesk.Revit.DB.Structure
 
         public void SetHookRotationAngle(double angle, int end)
         {
-            if (angle < 0 || angle > Math.PI) throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("The angle must be from 0 to pi.");
+            if (angle < 0 || angle >= 2 * Math.PI) throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("The angle must be from 0 up to 2 pi.");
             hookRotations[End(end)] = angle;
         }
 
@@ -322,7 +325,7 @@ namespace Autodesk.Revit.DB.Structure
                 area.AddParameter(new Parameter("Active " + layer, 1, Layer("REBAR_SYSTEM_ACTIVE_", layer)));
                 area.AddParameter(new Parameter("Bar Type " + layer, rebarBarTypeId, Layer("REBAR_SYSTEM_BAR_TYPE_", layer)));
                 area.AddParameter(new Parameter("Spacing " + layer, 1.0, Layer("REBAR_SYSTEM_SPACING_", layer)));
-                area.AddParameter(new Parameter("Number Of Lines " + layer, 0.0, Layer("REBAR_SYSTEM_NUMBER_OF_LINES_", layer)));
+                area.AddParameter(new Parameter("Number Of Lines " + layer, 0, Layer("REBAR_SYSTEM_NUMBER_OF_LINES_", layer)));
                 area.AddParameter(new Parameter("Hook Type " + layer, rebarHookTypeId, Layer("REBAR_SYSTEM_HOOK_TYPE_", layer)));
                 area.AddParameter(new Parameter("Hook Orientation " + layer, 0, Layer("REBAR_SYSTEM_HOOK_ORIENT_", layer)));
             }

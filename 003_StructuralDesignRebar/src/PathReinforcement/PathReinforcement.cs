@@ -95,7 +95,7 @@ namespace StructuralDesign.Rebar.PathReinforcement
             TransactionManager.Instance.TransactionTaskDone();
             TransactionManager.Instance.ForceCloseTransaction();
 
-            return ElementWrapper.ToDSType(pathReinforcement, face);
+            return ElementWrapper.ToDSType(pathReinforcement, false);
         }
 
         /// <summary>
@@ -371,7 +371,7 @@ namespace StructuralDesign.Rebar.PathReinforcement
             {
                 parameter.Set(rht.Id);
             }
-            else if (rht == null)
+            else if (parameter != null && !parameter.IsReadOnly && rht == null)
             {
                 parameter.Set(Autodesk.Revit.DB.ElementId.InvalidElementId);
             }
