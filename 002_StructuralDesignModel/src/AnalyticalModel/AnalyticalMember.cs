@@ -328,11 +328,10 @@ namespace StructuralDesign.Model.AnalyticalModel
             var parameter = revitElement.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.STRUCTURAL_MATERIAL_PARAM);
             var materialId = parameter == null ? Autodesk.Revit.DB.ElementId.InvalidElementId : parameter.AsElementId();
             var material = document.GetElement(materialId) as Autodesk.Revit.DB.Material;
-            // The material is applied only when the parameter exists and names a material.
-            if (material == null) return;
-            var materialDS = ElementWrapper.ToDSType(material, false);
+            var materialDS = material == null ? null : ElementWrapper.ToDSType(material, false);
 
-            if(parameter != null)
+            // The material is applied only when the parameter names a material.
+            if(materialDS != null)
                 SetMaterial(analiticalMember, materialDS as Revit.Elements.Material);
         }
 
